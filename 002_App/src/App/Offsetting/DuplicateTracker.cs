@@ -1,0 +1,35 @@
+using pa;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace App.Offsetting
+{
+    /// <summary>
+    /// Flags each value that already occurred earlier in the list, keeping input order.
+    /// </summary>
+    public class DuplicateTracker
+    {
+        public (string, HashSet<double>, List<bool>) DistinctWithDuplicateFlags(List<double> values)
+        {
+            // The set holds each value once; its order in the message follows HashSet enumeration.
+            var r = new HashSet<double>(values);
+            List<bool> rb = new List<bool>();
+            HashSet<double> seen = new HashSet<double>();
+            foreach (double item in values)
+            {
+                // The first occurrence gets false and every later repeat gets true, so the flag
+                // list matches the input length.
+                if (seen.Contains(item))
+                    rb.Add(true);
+                else
+                {
+                    seen.Add(item);
+                    rb.Add(false);
+                }
+            }
+            var rs = StringResources.GetText14() + string.Join(StringResources.GetText15(), r) + StringResources.GetText16() + string.Join(StringResources.GetText15(), rb);
+            return (rs, r, rb);
+        }
+    }
+}
