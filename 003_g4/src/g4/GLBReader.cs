@@ -33,19 +33,19 @@ namespace g4 {
 				// Only the first primitive of the first mesh is read. Any other meshes and
 				// primitives are ignored.
 				var mesh = modelRoot.LogicalMeshes[0].Primitives[0];
-                List<Vector3f> vertices = mesh.GetVertices("POSITION").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z));
+                List<Vector3f> vertices = mesh.GetVertexAccessor("POSITION").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z));
 
-                List<Vector3f> normals = mesh.VertexAccessors.ContainsKey("NORMAL") ? mesh.GetVertices("NORMAL").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
+                List<Vector3f> normals = mesh.VertexAccessors.ContainsKey("NORMAL") ? mesh.GetVertexAccessor("NORMAL").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
                 // COLOR_0 is read as three components. A four-component color accessor fails here
                 // and goes to the outer catch.
-                List<Vector3f> colors = mesh.VertexAccessors.ContainsKey("COLOR_0") ? mesh.GetVertices("COLOR_0").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
+                List<Vector3f> colors = mesh.VertexAccessors.ContainsKey("COLOR_0") ? mesh.GetVertexAccessor("COLOR_0").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
 
                 List<float> thicknesses = null;
                 // The thickness attribute is optional. Any failure to read it means the mesh is
                 // loaded without thickness data instead of the read failing.
                 try
                 {
-                    var t = mesh.GetVertices("_WALLTHICKNESS").AsScalarArray().ToList();
+                    var t = mesh.GetVertexAccessor("_WALLTHICKNESS").AsScalarArray().ToList();
                     if (t is not null)
                         thicknesses = t;
                 }
