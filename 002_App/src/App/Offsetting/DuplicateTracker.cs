@@ -10,13 +10,13 @@ namespace App.Offsetting
     /// </summary>
     public class DuplicateTracker
     {
-        public (string, HashSet<double>, List<bool>) DistinctWithDuplicateFlags(List<double> values)
+        public (string, HashSet<T>, List<bool>) DistinctWithDuplicateFlags<T>(List<T> values)
         {
             // The set holds each value once; its order in the message follows HashSet enumeration.
-            var r = new HashSet<double>(values);
+            var r = new HashSet<T>(values);
             List<bool> rb = new List<bool>();
-            HashSet<double> seen = new HashSet<double>();
-            foreach (double item in values)
+            HashSet<T> seen = new HashSet<T>();
+            foreach (T item in values)
             {
                 // The first occurrence gets false and every later repeat gets true, so the flag
                 // list matches the input length.

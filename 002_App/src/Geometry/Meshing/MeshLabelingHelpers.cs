@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using g4;
+using pa;
 
 namespace Geometry.Meshing {
     public partial class MeshLabelingHelpers {

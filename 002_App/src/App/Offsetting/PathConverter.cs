@@ -1,0 +1,50 @@
+using Clipper2Lib;
+using g4;
+using Geometry.Meshing;
+
+namespace App.Offsetting
+{
+    /// <summary>
+    /// Moves outlines between g4 polylines and Clipper's planar paths: a path keeps x and y, and a
+    /// polyline made from a path lies at z = 0 until the caller sets its height.
+    /// </summary>
+    public static class PathConverter
+    {
+        /// <summary>Distance between the two points.</summary>
+        public static double A(Vector3d center, Vector3d vertex)
+        {
+            return center.Distance(vertex);
+        }
+
+        public static PolyLine3d A(PathD path)
+        {
+            var polyline = new PolyLine3d();
+            foreach (PointD point in path)
+                polyline.AppendVertex(new Vector3d(point.x, point.y, 0));
+            return polyline;
+        }
+
+        public static PathD b(PolyLine3d polyline)
+        {
+            var path = new PathD();
+            foreach (Vector3d vertex in polyline)
+                path.Add(new PointD(vertex.x, vertex.y));
+            return path;
+        }
+
+        /// <summary>Simplification in place: MeshLabelingHelpers.PolylineOps.SimplifyPolyline.</summary>
+        public static int d(PolyLine3d polyline, double tolerance)
+        {
+            return MeshLabelingHelpers.PolylineOps.SimplifyPolyline(polyline, tolerance);
+        }
+    }
+
+    public static class OffsetOptions
+    {
+        public static class OffsetDefaults
+        {
+            /// <summary>The join used for the inward offsets: corners that open up are rounded.</summary>
+            public static readonly JoinType DU = JoinType.Round;
+        }
+    }
+}
