@@ -34,15 +34,15 @@ namespace Geometry.Meshing
             scope.kn = 0;
             int i = 0;
             int cursor = 0;
-            List<List<List<int>>> groups = attributes.MaterialGroupRefs();
-            int[] tags = topology.TagMarks();
-            List<g4.Point3d> targetPoints = topology.TargetPoints();
-            List<int> selection = topology.Selection();
-            List<g4.Point3d> anchorPoints = topology.AnchorPoints();
-            int[] uvs = attributes.Uvs();
-            int[] uvMarks = attributes.UvMarks();
-            int primaryCount = topology.PrimaryCount();
-            int tertiaryCount = topology.TertiaryCount();
+            List<List<List<int>>> groups = attributes.MaterialGroupRefs;
+            int[] tags = topology.TagMarks;
+            List<g4.Point3d> targetPoints = topology.TargetPoints;
+            List<int> selection = topology.Selection;
+            List<g4.Point3d> anchorPoints = topology.AnchorPoints;
+            int[] uvs = attributes.Uvs;
+            int[] uvMarks = attributes.UvMarks;
+            int primaryCount = topology.PrimaryCount;
+            int tertiaryCount = topology.TertiaryCount;
 
             // Flattens the nested material groups into one element order. Every later "ordered"
             // list follows this order, and chain detection needs consecutive struts to share
@@ -211,7 +211,7 @@ namespace Geometry.Meshing
                 segment = axes[scope.kn];
                 // A zero-length axis divides by zero here and yields infinity or NaN. NaN is not
                 // caught by the clamps below, because comparisons with NaN are false.
-                double diameter = 2d * Math.Sqrt(fillVolume / (Math.PI * segment.Length()));
+                double diameter = 2d * Math.Sqrt(fillVolume / (Math.PI * segment.Length));
                 // Clamping happens before density, so density reflects the clamped diameter and
                 // can differ from the fill factor.
                 if (diameter < minDiameter)
@@ -227,7 +227,7 @@ namespace Geometry.Meshing
                 segment = axes[scope.kn];
                 // Density is the cylinder volume divided by the cell volume. It equals fillFactor
                 // when no clamp applied.
-                double density = section * segment.Length() / volume;
+                double density = section * segment.Length / volume;
                 densities.Add(density);
                 scope.kn++;
             }
@@ -259,7 +259,7 @@ namespace Geometry.Meshing
                 // exactly: (d·L/(k·area))² = fill.
                 double thickness = 2d * Math.Sqrt(2d) / Math.Sqrt(Math.Sqrt(3d) * Math.PI) * Math.Sqrt(fill) * area;
                 segment = axes[scope.kn];
-                double diameter = thickness / segment.Length();
+                double diameter = thickness / segment.Length;
                 if (diameter < minDiameter)
                 {
                     diameter = minDiameter;
@@ -271,7 +271,7 @@ namespace Geometry.Meshing
                 diameters.Add(diameter);
                 double shapeFactor = 2d * Math.Sqrt(2d) / Math.Sqrt(Math.Sqrt(3d) * Math.PI);
                 segment = axes[scope.kn];
-                double density = Math.Pow(diameter * segment.Length() / (shapeFactor * area), 2d);
+                double density = Math.Pow(diameter * segment.Length / (shapeFactor * area), 2d);
                 densities.Add(density);
                 scope.kn++;
             }
@@ -295,7 +295,7 @@ namespace Geometry.Meshing
                 // Chains and orderedAxes share one cursor, so the chains must partition
                 // orderedAxes in sequence. The else branch assumes at least 2 segments: it reads
                 // cursor+1 for the first joint and writes a final end for the last strut.
-                int segmentCount = chains[scope.kn].Count() - 1;
+                int segmentCount = chains[scope.kn].Count - 1;
                 if (segmentCount == 1)
                 {
                     offsets[cursor, 0] = 4d - orderedDiameters[cursor];
@@ -686,7 +686,7 @@ namespace Geometry.Meshing
                         while (i < 8)
                         {
                             segment = fan[i];
-                            g4.Vector3d direction = segment.Direction();
+                            g4.Vector3d direction = segment.Direction;
                             // Direction is normalized with a machine-epsilon guard, so a
                             // zero-length neighbour contributes a near-zero vector rather than
                             // NaN.
@@ -960,7 +960,7 @@ namespace Geometry.Meshing
                         while (i < 8)
                         {
                             segment = fan[i];
-                            g4.Vector3d direction = segment.Direction();
+                            g4.Vector3d direction = segment.Direction;
                             direction.Normalize(2.220446049250313E-16);
                             directions.Add(direction);
                             i++;
@@ -1003,7 +1003,7 @@ namespace Geometry.Meshing
             while (scope.kn < axisCount)
             {
                 MeshModel.Segment directed = orderedAxes[scope.kn];
-                g4.Vector3d axisDirection = directed.Direction();
+                g4.Vector3d axisDirection = directed.Direction;
                 axisDirection.Normalize(2.220446049250313E-16);
                 double inclination = 90d - axisDirection.AngleR(up) * (180d / Math.PI);
                 inclinations.Add(inclination);
@@ -1034,7 +1034,7 @@ namespace Geometry.Meshing
                 List<MeshModel.Segment> behind = new List<MeshModel.Segment>();
                 List<int> aheadIds = new List<int>();
                 List<int> behindIds = new List<int>();
-                if (chains[scope.kn].Count() - 1 == 1)
+                if (chains[scope.kn].Count - 1 == 1)
                 {
                     // A single-strut chain goes ahead or behind depending only on its own flip,
                     // regardless of orderMode.
@@ -1050,7 +1050,7 @@ namespace Geometry.Meshing
                     if (orderMode == 1)
                     {
                         i = 0;
-                        while (i < chains[scope.kn].Count() - 1)
+                        while (i < chains[scope.kn].Count - 1)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor]); behindIds.Add(order[cursor]); } else { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                             cursor++;
@@ -1066,7 +1066,7 @@ namespace Geometry.Meshing
                         else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                         cursor++;
                         i = 1;
-                        while (i < chains[scope.kn].Count() - 2)
+                        while (i < chains[scope.kn].Count - 2)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor]); behind.Add(directedAxes[cursor - 1]); behindIds.Add(order[cursor]); behindIds.Add(order[cursor - 1]); }
                             else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
@@ -1085,7 +1085,7 @@ namespace Geometry.Meshing
                         else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                         cursor++;
                         i = 1;
-                        while (i < chains[scope.kn].Count() - 2)
+                        while (i < chains[scope.kn].Count - 2)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor - 1]); behind.Add(directedAxes[cursor]); behindIds.Add(order[cursor - 1]); behindIds.Add(order[cursor]); }
                             else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
@@ -1103,10 +1103,10 @@ namespace Geometry.Meshing
                         cursor++;
                         // Count() > 2 means at least 2 segments. A chain with exactly 2 segments
                         // skips the inner loop and only evaluates the last strut.
-                        if (chains[scope.kn].Count() > 2)
+                        if (chains[scope.kn].Count > 2)
                         {
                             i = 1;
-                            while (i < chains[scope.kn].Count() - 2)
+                            while (i < chains[scope.kn].Count - 2)
                             {
                                 if (flipped[cursor])
                                 {
@@ -1195,9 +1195,8 @@ namespace Geometry.Meshing
             {
                 paths.Add(new MeshModel.Polyline(pathPoints));
             }
-            // The pre-regrouping chains are stored as curve samples here, and then overwritten
-            // further down by the density groups through the same call.
-            topology.CurveSamples(chains);
+            // The pre-regrouping chains are stored as the topology's segments.
+            topology.Segments = chains;
 
             List<double> extensions = new List<double>();
             scope.kn = 0;
@@ -1231,10 +1230,10 @@ namespace Geometry.Meshing
                     incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
                     if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); }
                     outline.AddPoint(paths[scope.kn].A(0) - (startWeight * extension * incoming));
-                    if (paths[scope.kn].Count() > 3)
+                    if (paths[scope.kn].Count > 3)
                     {
                         i = 0;
-                        while (i < paths[scope.kn].Count() - 2)
+                        while (i < paths[scope.kn].Count - 2)
                         {
                             incoming = paths[scope.kn].A(i + 1) - paths[scope.kn].A(i);
                             outgoing = paths[scope.kn].A(i + 2) - paths[scope.kn].A(i + 1);
@@ -1249,12 +1248,12 @@ namespace Geometry.Meshing
                         }
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outgoing = paths[scope.kn].A(paths[scope.kn].Count() - 1) - paths[scope.kn].A(paths[scope.kn].Count() - 2);
+                        outgoing = paths[scope.kn].A(paths[scope.kn].Count - 1) - paths[scope.kn].A(paths[scope.kn].Count - 2);
                         if (normalizeEdges) { outgoing.Normalize(2.220446049250313E-16); }
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count() - 1) + (endWeight * extension * outgoing));
+                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * outgoing));
                         outlines.Add(outline);
                     }
-                    else if (paths[scope.kn].Count() == 3)
+                    else if (paths[scope.kn].Count == 3)
                     {
                         incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
                         outgoing = paths[scope.kn].A(2) - paths[scope.kn].A(1);
@@ -1267,16 +1266,16 @@ namespace Geometry.Meshing
                         outline.AddPoint(paths[scope.kn].A(1) + (bisectorWeight * bisector) + (offsetWeight * extension * turn));
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count() - 1) + (endWeight * extension * outgoing));
+                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * outgoing));
                         outlines.Add(outline);
                     }
-                    else if (paths[scope.kn].Count() == 2)
+                    else if (paths[scope.kn].Count == 2)
                     {
                         incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
                         if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); }
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count() - 1) + (endWeight * extension * incoming));
+                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * incoming));
                         outlines.Add(outline);
                     }
                     scope.kn++;
@@ -1289,10 +1288,10 @@ namespace Geometry.Meshing
                 {
                     MeshModel.Polyline outline = new MeshModel.Polyline();
                     outline.AddPoint(paths[scope.kn].A(0));
-                    if (paths[scope.kn].Count() > 3)
+                    if (paths[scope.kn].Count > 3)
                     {
                         i = 0;
-                        while (i < paths[scope.kn].Count() - 2)
+                        while (i < paths[scope.kn].Count - 2)
                         {
                             incoming = paths[scope.kn].A(i + 1) - paths[scope.kn].A(i);
                             outgoing = paths[scope.kn].A(i + 2) - paths[scope.kn].A(i + 1);
@@ -1302,7 +1301,7 @@ namespace Geometry.Meshing
                             outline.AddPoint(paths[scope.kn].A(i + 1) + (bisectorWeight * bisector));
                             i++;
                         }
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count() - 1));
+                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1));
                     }
                     outlines.Add(outline);
                     scope.kn++;
@@ -1377,7 +1376,7 @@ namespace Geometry.Meshing
             {
                 scope.kN.Add(sections[cursor]);
                 i = 0;
-                while (i < paths[scope.kn].Count() - 1)
+                while (i < paths[scope.kn].Count - 1)
                 {
                     scope.kN.Add(sections[cursor]);
                     cursor++;
@@ -1397,7 +1396,7 @@ namespace Geometry.Meshing
             // fall out of step with the struts. GetRange throws if the total runs past the list.
             foreach (MeshModel.Polyline current in outlines)
             {
-                int size = current.Count() - 1;
+                int size = current.Count - 1;
                 densityGroups.Add(orderedDensities.GetRange(densityOffset, size));
                 densityOffset += size;
             }
@@ -1405,7 +1404,7 @@ namespace Geometry.Meshing
             int diameterOffset = 0;
             foreach (MeshModel.Polyline current in outlines)
             {
-                int size = current.Count() - 1;
+                int size = current.Count - 1;
                 diameterGroups.Add(orderedDiameters.GetRange(diameterOffset, size));
                 diameterOffset += size;
             }
@@ -1415,7 +1414,7 @@ namespace Geometry.Meshing
                 int weightOffset = 0;
                 foreach (MeshModel.Polyline current in outlines)
                 {
-                    int size = current.Count() - 1;
+                    int size = current.Count - 1;
                     weightGroups.Add(orderedWeights.GetRange(weightOffset, size));
                     weightOffset += size;
                 }
@@ -1429,7 +1428,7 @@ namespace Geometry.Meshing
                 int valueOffset = 0;
                 foreach (MeshModel.Polyline current in outlines)
                 {
-                    int size = current.Count() - 1;
+                    int size = current.Count - 1;
                     groupsA.Add(orderedA.GetRange(valueOffset, size));
                     groupsB.Add(orderedB.GetRange(valueOffset, size));
                     groupsC.Add(orderedC.GetRange(valueOffset, size));
@@ -1437,17 +1436,17 @@ namespace Geometry.Meshing
                     valueOffset += size;
                 }
             }
-            // Later calls to the same setter replace earlier data when the setter overwrites.
-            // AnchorPoints, read earlier as points, here receives the diameter groups.
-            topology.Curves(outlines);
-            topology.Curves(sectionGroups);
-            topology.CurveSamples(densityGroups);
+            // Each result has a slot of its own: outlines, sections, densities, weights,
+            // diameters, then values A to D in the curve slots.
+            topology.SegmentSets = outlines;
+            topology.Curves = sectionGroups;
+            topology.CurveSamples = densityGroups;
             topology.CurveBuffer = weightGroups;
-            topology.AnchorPoints(diameterGroups);
-            topology.CurveWeights(groupsA);
-            topology.BorderSets(groupsB);
-            topology.CurveTangents(groupsC);
-            topology.CurveNormals(groupsD);
+            topology.CurveKnots = diameterGroups;
+            topology.CurveWeights = groupsA;
+            topology.CurveBounds = groupsB;
+            topology.CurveTangents = groupsC;
+            topology.CurveNormals = groupsD;
             return topology;
         }
     }

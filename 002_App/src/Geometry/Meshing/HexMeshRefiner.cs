@@ -12,20 +12,20 @@ namespace Geometry.Meshing {
 		/// </summary>
 		public static global::System.ValueTuple<MeshModel.MeshAttributes, MeshModel.MeshTopology> Refine(MeshModel.MeshAttributes attributes, MeshModel.MeshTopology topology, int level, bool sortByQuality) {
 			RefineState state = new RefineState();
-			List<List<List<int>>> faces = attributes.MaterialGroupSets();
+			List<List<List<int>>> faces = attributes.MaterialGroupSets;
 			state.OuterIndex = 0;
 			state.InnerIndex = 0;
 			state.LeafIndex = 0;
-			state.Faces = topology.SeamSets();
-			List<List<int>> coreEls = topology.BorderSets();
-			List<int> coreNodeIds = topology.Tags().ToList();
-			List<int> initial_edges = topology.OffsetMarks().ToList();
-			int[] coreNodeTypes = attributes.NormalMarks();
-			state.VertexLevels = attributes.Colors();
-			int[] coreRotations = attributes.ColorMarks();
-			state.EdgeFlags = topology.AnchorPoints();
-			List<int> face_refine = attributes.Visibility();
-			List<g4.Point3d> corePoints = topology.SourcePoints();
+			state.Faces = topology.SeamSets;
+			List<List<int>> coreEls = topology.BorderSets;
+			List<int> coreNodeIds = topology.Tags.ToList();
+			List<int> initial_edges = topology.OffsetMarks?.ToList();
+			int[] coreNodeTypes = attributes.NormalMarks;
+			state.VertexLevels = attributes.Colors;
+			int[] coreRotations = attributes.ColorMarks;
+			state.EdgeFlags = topology.AnchorPoints;
+			List<int> face_refine = attributes.Visibility;
+			List<g4.Point3d> corePoints = topology.SourcePoints;
 
 			int num_initial_edges = 0;
 			if (initial_edges != null) {
@@ -567,16 +567,16 @@ namespace Geometry.Meshing {
 				state.OuterIndex++;
 			}
 
-			attributes.MaterialGroupRefs(groups);
-			topology.TagMarks(coreAndRefinedNodeIds);
-			topology.BorderSets(orderedPoints);
-			topology.Curves(orderedVisibility);
-			topology.PrimaryCount(num_refined_core_nodes);
-			topology.SecondaryCount(num_new_refined_nodes);
-			topology.TertiaryCount(num_refined);
-			attributes.Uvs(state.Depths);
-			attributes.UvMarks(state.Heights);
-			attributes.Materials(state.Rotations);
+			attributes.MaterialGroupRefs = groups;
+			topology.TagMarks = coreAndRefinedNodeIds;
+			topology.TargetPoints = orderedPoints;
+			topology.Selection = orderedVisibility;
+			topology.PrimaryCount = num_refined_core_nodes;
+			topology.SecondaryCount = num_new_refined_nodes;
+			topology.TertiaryCount = num_refined;
+			attributes.Uvs = state.Depths;
+			attributes.UvMarks = state.Heights;
+			attributes.Materials = state.Rotations;
 			topology.SelectionBuffer = edgeRefinementCoreElementIndex;
 			topology.TriangleBuffer = facesRefined;
 			return new global::System.ValueTuple<MeshModel.MeshAttributes, MeshModel.MeshTopology>(attributes, topology);

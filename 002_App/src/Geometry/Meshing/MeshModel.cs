@@ -371,6 +371,12 @@ public static class MeshModel
 			}
 		}
 
+		/// <summary>The point at the index, as the indexer gives it.</summary>
+		public Point3d A(int index)
+		{
+			return points[index];
+		}
+
 		public void AddPoint(Point3d point)
 		{
 			points.Add(point);
