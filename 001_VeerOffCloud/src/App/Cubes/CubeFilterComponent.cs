@@ -463,13 +463,14 @@ namespace App.Cubes
             }
 
             // Faces follow the corner layout of TryCreateCube: 0-3 bottom, 4-7 top, then four
-            // sides joining corner i to corner i+4.
-            cube.Faces.AddFace(0, 1, 2, 3);
+            // sides joining corner i to corner i+4. All six are wound the same way round, so the
+            // cube is oriented.
+            cube.Faces.AddFace(0, 3, 2, 1);
             cube.Faces.AddFace(4, 5, 6, 7);
             cube.Faces.AddFace(0, 1, 5, 4);
             cube.Faces.AddFace(2, 3, 7, 6);
             cube.Faces.AddFace(1, 2, 6, 5);
-            cube.Faces.AddFace(0, 3, 7, 4);
+            cube.Faces.AddFace(0, 4, 7, 3);
 
             cube.Normals.ComputeNormals();
             cube.Compact();
