@@ -54,3 +54,17 @@ namespace Grasshopper.Kernel.Types
         public double Value { get; set; }
     }
 }
+
+namespace Grasshopper.Kernel.Types
+{
+    /// <summary>A value wrapped for the host's parameters.</summary>
+    public abstract class GH_Goo<T>
+    {
+        protected GH_Goo(T value)
+        {
+            Value = value;
+        }
+
+        public T Value { get; set; }
+    }
+}

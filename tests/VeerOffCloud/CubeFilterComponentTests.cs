@@ -9,24 +9,6 @@ namespace Tests.VeerOffCloud
 {
     public class CubeFilterComponentTests
     {
-        static readonly int[][] BoxFaces = { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 2, 3, 7, 6 }, new[] { 1, 2, 6, 5 }, new[] { 0, 4, 7, 3 } };
-
-        /// <summary>Eight corners of the unit box at (x, y, z), then the given faces (3 or 4 indices each).</summary>
-        static Mesh Box(double x, double y, double z, int[][] faces = null)
-        {
-            var mesh = new Mesh();
-            foreach (var (dx, dy, dz) in new[] { (0, 0, 0), (1, 0, 0), (1, 1, 0), (0, 1, 0), (0, 0, 1), (1, 0, 1), (1, 1, 1), (0, 1, 1) })
-                mesh.Vertices.Add(x + dx, y + dy, z + dz);
-            foreach (int[] f in faces ?? BoxFaces)
-            {
-                if (f.Length == 4)
-                    mesh.Faces.AddFace(f[0], f[1], f[2], f[3]);
-                else
-                    mesh.Faces.AddFace(f[0], f[1], f[2]);
-            }
-            return mesh;
-        }
-
         /// <summary>What the host does: hand the meshes to the input, run one solve.</summary>
         static CubeFilterComponent Solve(params Mesh[] meshes)
         {
@@ -38,17 +20,12 @@ namespace Tests.VeerOffCloud
 
         static List<object> Output(GH_Component component, int index) => component.Params.Output[index].Data;
 
-        static List<string> Preview(GH_Component component)
-        {
-            var args = new GH_PreviewArgs();
-            component.DrawViewportMeshes(args);
-            return args.Display.Calls;
-        }
+        static List<string> Preview(GH_Component component) => Host.Preview(component, wires: false);
 
         [Fact]
         public void OneBoxBecomesOneOrientedCube()
         {
-            var component = Solve(Box(0, 0, 0));
+            var component = Solve(Host.Box(0, 0, 0));
 
             var combined = (Mesh)Assert.Single(Output(component, 0));
             Assert.Equal((8, 6), (combined.Vertices.Count, combined.Faces.Count));
@@ -67,7 +44,7 @@ namespace Tests.VeerOffCloud
         public void CubesAreOrderedByMeanHeightAndFacesTwoCubesShareAreLeftOut()
         {
             // Input 0 is lifted above the two boxes that share their x = 1 face.
-            var component = Solve(Box(0, 0, 3), Box(0, 0, 0), Box(1, 0, 0));
+            var component = Solve(Host.Box(0, 0, 3), Host.Box(0, 0, 0), Host.Box(1, 0, 0));
 
             Assert.Equal(new object[] { 1, 2, 0 }, Output(component, 3));
             Assert.Equal(3, Output(component, 1).Count);
@@ -80,8 +57,8 @@ namespace Tests.VeerOffCloud
         [Fact]
         public void EachRejectedMeshIsNamedInAWarningAndDrawnRed()
         {
-            int[][] withTriangle = { BoxFaces[0], BoxFaces[1], new[] { 0, 1, 5 }, BoxFaces[3], BoxFaces[4], BoxFaces[5] };
-            Mesh collapsed = Box(0, 0, 0);
+            int[][] withTriangle = { Host.BoxFaces[0], Host.BoxFaces[1], new[] { 0, 1, 5 }, Host.BoxFaces[3], Host.BoxFaces[4], Host.BoxFaces[5] };
+            Mesh collapsed = Host.Box(0, 0, 0);
             collapsed.Vertices.SetVertex(7, 1, 1, 1);
             int[][] noTop = { new[] { 0, 1, 2, 3 }, new[] { 0, 4, 5, 6 }, new[] { 1, 7, 4, 5 }, new[] { 2, 6, 7, 4 }, new[] { 3, 5, 6, 7 }, new[] { 0, 5, 7, 1 } };
             int[][] twoUpper = { new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 7, 6 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } };
@@ -89,12 +66,12 @@ namespace Tests.VeerOffCloud
             var cases = new (Mesh Mesh, string Warning, bool Drawn)[]
             {
                 (null, "bL0bl", false),
-                (Box(0, 0, 0, new[] { BoxFaces[0], BoxFaces[1] }), "bL0bMbm8bN2bn", true),
-                (Box(0, 0, 0, withTriangle), "bL0bO2bo", true),
+                (Host.Box(0, 0, 0, new[] { Host.BoxFaces[0], Host.BoxFaces[1] }), "bL0bMbm8bN2bn", true),
+                (Host.Box(0, 0, 0, withTriangle), "bL0bO2bo", true),
                 (collapsed, "bL0bP", true),
-                (Box(0, 0, 0, noTop), "bL0bpbs", true),
-                (Box(0, 0, 0, twoUpper), "bL0bpbT1bt2bU", true),
-                (Box(0, 0, 0, sharedUpper), "bL0bpbu", true),
+                (Host.Box(0, 0, 0, noTop), "bL0bpbs", true),
+                (Host.Box(0, 0, 0, twoUpper), "bL0bpbT1bt2bU", true),
+                (Host.Box(0, 0, 0, sharedUpper), "bL0bpbu", true),
             };
 
             foreach (var (mesh, warning, drawn) in cases)
@@ -112,11 +89,11 @@ namespace Tests.VeerOffCloud
         [Fact]
         public void EachSolveStartsWithAnEmptyPreviewAndNothingIsDrawnWhenHidden()
         {
-            var component = Solve(Box(0, 0, 0), Box(0, 0, 5, new[] { BoxFaces[0] }));
+            var component = Solve(Host.Box(0, 0, 0), Host.Box(0, 0, 5, new[] { Host.BoxFaces[0] }));
             Assert.Equal(4, Preview(component).Count);
 
             component.Params.Input[0].Data.Clear();
-            component.Params.Input[0].Data.Add(Box(0, 0, 0));
+            component.Params.Input[0].Data.Add(Host.Box(0, 0, 0));
             component.ComputeData();
             Assert.Equal(2, Preview(component).Count);
 

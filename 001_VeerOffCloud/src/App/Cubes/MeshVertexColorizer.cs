@@ -33,7 +33,7 @@ public class MeshVertexColorizer : ComponentBase
         this.PY = Grasshopper.Kernel.GH_Exposure.primary;
     }
 
-    protected override void ClearCaches()
+    protected override void ClearCache()
     {
         this.previewMeshes.Clear();
         this.landmarkPoints.Clear();

@@ -6,6 +6,7 @@ using ag;
 using Tables;
 using Rhino.Geometry;
 using g4;
+using Point3d = Rhino.Geometry.Point3d;
 
 namespace App.Cubes;
 
@@ -39,7 +40,7 @@ public class VertexColorComponent : ComponentBase
     /// <summary>
     /// Clears all preview buffers so drawing never shows geometry from a previous solve.
     /// </summary>
-    protected override void ClearBuffers()
+    protected override void ClearCache()
     {
         Qo.Clear();
         Qp.Clear();
