@@ -9,7 +9,7 @@ namespace Tests.App
         {
             var mesh = new DMesh3();
             foreach (var v in vertices)
-                mesh.AppendVertex(new Vector3d(v[0], v[1], v[2]));
+                mesh.AppendVertex(new NewVertexInfo(new Vector3d(v[0], v[1], v[2]), Vector3f.Zero, Vector3f.Zero));
             foreach (var t in triangles)
                 mesh.AppendTriangle(t[0], t[1], t[2]);
             return mesh;

@@ -61,9 +61,9 @@ namespace Tests.G4
         public void TolerantWeldDropsTrianglesThatCollapse()
         {
             var mesh = new DMesh3();
-            mesh.AppendVertex(new Vector3d(0, 0, 0));
-            mesh.AppendVertex(new Vector3d(1e-5, 0, 0));
-            mesh.AppendVertex(new Vector3d(0, 1, 0));
+            mesh.AppendVertex(new NewVertexInfo(new Vector3d(0, 0, 0), Vector3f.Zero, Vector3f.Zero));
+            mesh.AppendVertex(new NewVertexInfo(new Vector3d(1e-5, 0, 0), Vector3f.Zero, Vector3f.Zero));
+            mesh.AppendVertex(new NewVertexInfo(new Vector3d(0, 1, 0), Vector3f.Zero, Vector3f.Zero));
             mesh.AppendTriangle(0, 1, 2);
 
             DMesh3 welded = MeshWelder.WeldMeshTolerant(mesh, 1e-3);

@@ -36,9 +36,7 @@ namespace g4
             double lengthSquared = Direction.LengthSquared;
             if (lengthSquared == 0)
                 return Origin;
-            Vector3d d = p - Origin;
-            double t = (d.x * Direction.x + d.y * Direction.y + d.z * Direction.z) / lengthSquared;
-            return Origin + t * Direction;
+            return Origin + ((p - Origin).Dot(Direction) / lengthSquared) * Direction;
         }
 
         public bool Equals(Line3d other) => Origin.Equals(other.Origin) && Direction.Equals(other.Direction);
@@ -65,10 +63,7 @@ namespace g4
             double lengthSquared = d.LengthSquared;
             double t = 0;
             if (lengthSquared > 0)
-            {
-                Vector3d w = p - P0;
-                t = Math.Clamp((w.x * d.x + w.y * d.y + w.z * d.z) / lengthSquared, 0.0, 1.0);
-            }
+                t = Math.Clamp((p - P0).Dot(d) / lengthSquared, 0.0, 1.0);
             return (P0 + t * d - p).LengthSquared;
         }
     }

@@ -44,8 +44,6 @@ namespace g4
 
         public bool IsVertex(int vid) => vid >= 0 && vid < vertices.Count;
 
-        public int AppendVertex(Vector3d v) => AppendVertex(new NewVertexInfo(v, Vector3f.Zero, Vector3f.Zero));
-
         /// <summary>Appends a vertex; a normal or colour the info lacks is stored as zero.</summary>
         public int AppendVertex(NewVertexInfo info)
         {
@@ -99,10 +97,7 @@ namespace g4
         public double GetTriArea(int tid)
         {
             Index3i t = triangles[tid];
-            Vector3d e1 = vertices[t.b] - vertices[t.a];
-            Vector3d e2 = vertices[t.c] - vertices[t.a];
-            Vector3d cross = new Vector3d(e1.y * e2.z - e1.z * e2.y, e1.z * e2.x - e1.x * e2.z, e1.x * e2.y - e1.y * e2.x);
-            return 0.5 * cross.Length;
+            return 0.5 * (vertices[t.b] - vertices[t.a]).Cross(vertices[t.c] - vertices[t.a]).Length;
         }
 
         public Vector3d GetTriCentroid(int tid)

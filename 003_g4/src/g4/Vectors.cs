@@ -48,6 +48,10 @@ namespace g4
 
         public double Distance(Vector3d other) => (this - other).Length;
 
+        public double Dot(Vector3d other) => x * other.x + y * other.y + z * other.z;
+
+        public Vector3d Cross(Vector3d other) => new Vector3d(y * other.z - z * other.y, z * other.x - x * other.z, x * other.y - y * other.x);
+
         /// <summary>True when every coordinate differs by at most epsilon.</summary>
         public bool EpsilonEqual(Vector3d other, double epsilon)
         {
@@ -60,8 +64,7 @@ namespace g4
             Vector3d a = this, b = other;
             a.Normalize();
             b.Normalize();
-            double dot = a.x * b.x + a.y * b.y + a.z * b.z;
-            return Math.Acos(Math.Clamp(dot, -1.0, 1.0));
+            return Math.Acos(Math.Clamp(a.Dot(b), -1.0, 1.0));
         }
 
         /// <summary>Angle between the two vectors in degrees, 0 to 180.</summary>
@@ -99,7 +102,6 @@ namespace g4
         public static Vector3f operator +(Vector3f a, Vector3f b) => new Vector3f(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3f operator *(Vector3f v, float s) => new Vector3f(v.x * s, v.y * s, v.z * s);
         public static Vector3f operator /(Vector3f v, float s) => new Vector3f(v.x / s, v.y / s, v.z / s);
-
     }
 
     /// <summary>

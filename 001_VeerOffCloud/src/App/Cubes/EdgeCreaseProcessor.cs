@@ -43,8 +43,7 @@ namespace App.Cubes
                     continue;
                 Index3i second = mesh.GetTriangle(triangles[1]);
                 int far = second.a != edge.Item1 && second.a != edge.Item2 ? second.a : second.b != edge.Item1 && second.b != edge.Item2 ? second.b : second.c;
-                Vector3d toFar = mesh.GetVertex(far) - mesh.GetVertex(edge.Item1);
-                bool foldsOutward = toFar.x * n1.x + toFar.y * n1.y + toFar.z * n1.z < 0;
+                bool foldsOutward = (mesh.GetVertex(far) - mesh.GetVertex(edge.Item1)).Dot(n1) < 0;
                 if (foldsOutward == outward)
                     creases.Add(new Index2i(edge.Item1, edge.Item2));
             }
@@ -54,9 +53,7 @@ namespace App.Cubes
         private static Vector3d Normal(DMesh3 mesh, int t)
         {
             Index3i tri = mesh.GetTriangle(t);
-            Vector3d e1 = mesh.GetVertex(tri.b) - mesh.GetVertex(tri.a);
-            Vector3d e2 = mesh.GetVertex(tri.c) - mesh.GetVertex(tri.a);
-            return new Vector3d(e1.y * e2.z - e1.z * e2.y, e1.z * e2.x - e1.x * e2.z, e1.x * e2.y - e1.y * e2.x);
+            return (mesh.GetVertex(tri.b) - mesh.GetVertex(tri.a)).Cross(mesh.GetVertex(tri.c) - mesh.GetVertex(tri.a));
         }
     }
 }

@@ -188,27 +188,19 @@ namespace Geometry.Meshing {
 
 		/// <summary>Volume of the tetrahedron p0 p1 p2 p3: |(p1−p0)×(p2−p0)·(p3−p0)| / 6.</summary>
 		private static double A(Point3d p0, Point3d p1, Point3d p2, Point3d p3) {
-			Vector3d normal = Cross(p1 - p0, p2 - p0);
-			Vector3d edge = p3 - p0;
-			return Math.Abs(normal.x * edge.x + normal.y * edge.y + normal.z * edge.z) / 6d;
+			return Math.Abs((p1 - p0).Cross(p2 - p0).Dot(p3 - p0)) / 6d;
 		}
 
 		/// <summary>Area of the triangle p0 p1 p2.</summary>
 		private static double A(Point3d p0, Point3d p1, Point3d p2) {
-			return 0.5 * Cross(p1 - p0, p2 - p0).Length;
+			return 0.5 * (p1 - p0).Cross(p2 - p0).Length;
 		}
 
 		/// <summary>p mirrored through the plane of q0, q1 and q2 (p itself when they are collinear).</summary>
 		private static Point3d a(Point3d p, Point3d q0, Point3d q1, Point3d q2) {
-			Vector3d normal = Cross(q1 - q0, q2 - q0);
+			Vector3d normal = (q1 - q0).Cross(q2 - q0);
 			normal.Normalize();
-			Vector3d offset = p - q0;
-			double distance = offset.x * normal.x + offset.y * normal.y + offset.z * normal.z;
-			return p - normal * (2d * distance);
-		}
-
-		private static Vector3d Cross(Vector3d u, Vector3d v) {
-			return new Vector3d(u.y * v.z - u.z * v.y, u.z * v.x - u.x * v.z, u.x * v.y - u.y * v.x);
+			return p - normal * (2d * (p - q0).Dot(normal));
 		}
 	}
 }
