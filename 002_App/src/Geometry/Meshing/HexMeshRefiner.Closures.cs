@@ -95,7 +95,7 @@ namespace Geometry.Meshing {
 			public int Current;
 			public int CurrentGroup;
 
-			// Core elements at or below (case 0), or strictly below (case 1), the current depth.
+			// Core elements at the current depth or deeper (case 0), or strictly deeper (case 1).
 			public bool A(Pair<int, int> depth) => depth.Index < State.Faces.Count && depth.Value >= State.Depths[Current];
 			public bool a(Pair<int, int> depth) => depth.Index < State.Faces.Count && depth.Value > State.Depths[Current];
 
