@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ag;
 using g4;
@@ -63,8 +64,8 @@ namespace App.Cubes
         {
             DMesh3 mesh = geometry.A();
             geometry.A(mesh.HasVertexColors
-                ? mesh.VertexIndices().Select(v => (double)(mesh.GetVertexColor(v).x + mesh.GetVertexColor(v).y + mesh.GetVertexColor(v).z) / 3).ToList()
-                : new System.Collections.Generic.List<double>());
+                ? mesh.VertexIndices().Select(mesh.GetVertexColor).Select(c => (double)(c.x + c.y + c.z) / 3).ToList()
+                : new List<double>());
         }
     }
 }
