@@ -39,6 +39,25 @@ namespace Tests.App
         }
 
         [Fact]
+        public void RingsAroundAnInwardCornerStaySimpleAfterSimplification()
+        {
+            var l = new PolyLine3d(new[] { new Vector3d(0, 0, 0), new Vector3d(10, 0, 0), new Vector3d(10, 5, 0),
+                                           new Vector3d(5, 5, 0), new Vector3d(5, 10, 0), new Vector3d(0, 10, 0) });
+            var rings = new MeshContourOffsetter().OffsetPolylines(new List<PolyLine3d> { l }, toolRadius: 1);
+
+            // The L inset by 1 and 2, with a quarter-circle arc of the round join at (5, 5):
+            // lengths 30 + π/2 and 20 + π.
+            Assert.Equal(2, rings.Count);
+            Assert.All(rings, r => Assert.Equal(r.Start, r.End));
+            Assert.All(rings, r => Assert.All(r, v => Assert.Equal(-1, v.z)));
+            double Area(PolyLine3d r) => System.Math.Abs(Enumerable.Range(1, r.VertexCount - 1).Sum(i => r[i - 1].x * r[i].y - r[i].x * r[i - 1].y)) / 2;
+            Assert.Equal(39.215, Area(rings[0]), 0.05);
+            Assert.Equal(11.858, Area(rings[1]), 0.05);
+            Assert.Equal(31.571, rings[0].GetTotalLength(), 0.05);
+            Assert.Equal(23.142, rings[1].GetTotalLength(), 0.05);
+        }
+
+        [Fact]
         public void OffsetMeshPolylinesTakesTheMeanRadiusOnlyWithOneRadiusPerVertex()
         {
             var offsetter = new MeshContourOffsetter();

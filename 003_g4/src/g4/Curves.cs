@@ -117,6 +117,12 @@ namespace g4
             vertices.Insert(index, v);
         }
 
+        /// <summary>Removes the last count vertices.</summary>
+        public void RemoveLastVertices(int count)
+        {
+            vertices.RemoveRange(vertices.Count - count, count);
+        }
+
         /// <summary>Appends the vertices in order.</summary>
         public void AddVertices(IEnumerable<Vector3d> source, bool removeDuplicates)
         {

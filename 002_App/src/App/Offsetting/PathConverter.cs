@@ -32,10 +32,15 @@ namespace App.Offsetting
             return path;
         }
 
-        /// <summary>Simplification in place: MeshLabelingHelpers.PolylineOps.SimplifyPolyline.</summary>
+        /// <summary>
+        /// Simplification in place: MeshLabelingHelpers.PolylineOps.SimplifyPolyline compacts the
+        /// kept vertices to the front, and the removed ones are then dropped from the end.
+        /// </summary>
         public static int d(PolyLine3d polyline, double tolerance)
         {
-            return MeshLabelingHelpers.PolylineOps.SimplifyPolyline(polyline, tolerance);
+            int removed = MeshLabelingHelpers.PolylineOps.SimplifyPolyline(polyline, tolerance);
+            polyline.RemoveLastVertices(removed);
+            return removed;
         }
     }
 
