@@ -68,15 +68,15 @@ namespace Geometry.Meshing {
             /// <summary>
             /// Takes the curves whose value (values[i], one per curve) equals level, turns each into
             /// a polyline (TryConvertCurve; a curve of fewer than two vertices is skipped) and
-            /// simplifies it within tolerance (SimplifyPolyline, dropping the vertices it removed).
+            /// simplifies it within tolerance (PathConverter.d, dropping the vertices it removed).
             /// The curves lie on the mesh; the mesh itself is not read.
             /// </summary>
             public static List<PolyLine3d> A(DMesh3 mesh, List<DCurve3> curves, List<double> values, double tolerance, int level) {
                 List<PolyLine3d> result = new List<PolyLine3d>();
                 for (int i = 0; i < curves.Count; i++) {
                     if (values[i] == level && TryConvertCurve(curves[i], out PolyLine3d polyline)) {
-                        int removed = SimplifyPolyline(polyline, tolerance);
-                        result.Add(new PolyLine3d(polyline.Vertices.Take(polyline.VertexCount - removed)));
+                        PathConverter.d(polyline, tolerance);
+                        result.Add(polyline);
                     }
                 }
                 return result;
