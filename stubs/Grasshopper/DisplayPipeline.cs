@@ -9,7 +9,7 @@ namespace Rhino.Display
 {
     public enum PointStyle { ActivePoint, RoundSimple }
 
-    public class DisplayMaterial
+    public class DisplayMaterial : System.IDisposable
     {
         public DisplayMaterial() : this(Color.White) { }
 
@@ -20,6 +20,9 @@ namespace Rhino.Display
 
         public Color Diffuse { get; set; }
         public double Transparency { get; set; }
+
+        /// <summary>The host releases the material's display resources here; the stand-in holds none.</summary>
+        public void Dispose() { }
     }
 
     public class DisplayPipeline

@@ -55,6 +55,15 @@ namespace Tests.VeerOffCloud
 
         static readonly Color[] Corners = { Color.Black, Color.Red, Color.Yellow, Color.Lime, Color.Blue, Color.Magenta, Color.White, Color.Cyan };
 
+        /// <summary>A coloured unit box whose six faces each bring their own eight corners: 48 vertices before welding.</summary>
+        static Mesh SplitBox()
+        {
+            var split = new Mesh();
+            foreach (int[] face in Host.BoxFaces)
+                split.Append(Host.Box(0, 0, 0, new[] { face }, Corners));
+            return split;
+        }
+
         [Fact]
         public void OneValueIsSpreadOverTheMeshAndAFullListIsKept()
         {
@@ -68,6 +77,11 @@ namespace Tests.VeerOffCloud
             // Without crease processing the one section spans the box, min to max.
             Assert.Equal("1 (1, 1, 1)", Host.Field(Goos(component)[0], "sections"));
             Assert.Equal(2, Host.Preview(component, wires: false).Count);
+
+            // The mesh is welded on a copy; the one handed in keeps its own vertices.
+            Mesh split = SplitBox();
+            Assert.Equal(Eighths(0.5), Host.Field(Goos(VertexColor(new[] { split }, new[] { new[] { 0.5 } }))[0], "values"));
+            Assert.Equal(48, split.Vertices.Count);
         }
 
         [Fact]
@@ -152,6 +166,11 @@ namespace Tests.VeerOffCloud
             Assert.Equal("", Host.Field(goo, "e"));
             Assert.StartsWith("12 ", Host.Field(goo, "creases"));
             Assert.StartsWith("DrawMeshShaded mesh(36 vertices, 12 faces, 36 colours)", Assert.Single(Host.Preview(component, wires: false)));
+
+            // The mesh is welded on a copy; the one handed in keeps its own vertices.
+            Mesh split = SplitBox();
+            Assert.Equal("0 0.3333 0.6667 0.3333 0.3333 0.6667 1 0.6667", Host.Field(Assert.Single(Goos(Colorize(split))), "values"));
+            Assert.Equal(48, split.Vertices.Count);
         }
 
         [Fact]

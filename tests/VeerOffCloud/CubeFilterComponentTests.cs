@@ -33,6 +33,10 @@ namespace Tests.VeerOffCloud
             Assert.True(cube.IsManifold(true, out bool oriented, out bool hasBoundary));
             Assert.True(oriented);
             Assert.False(hasBoundary);
+            // Every face points out of the box, whichever way round the input's faces run.
+            var reversed = Solve(Host.Box(0, 0, 0, Host.BoxFaces.Select(face => face.Reverse().ToArray()).ToArray()));
+            foreach (Mesh rebuilt in new[] { cube, (Mesh)Output(reversed, 1)[0] })
+                Assert.All(Enumerable.Range(0, 6), face => Assert.True(rebuilt.FaceNormals[face] * (rebuilt.Faces.GetFaceCenter(face) - new Point3d(0.5, 0.5, 0.5)) > 0));
             Assert.Empty(Output(component, 2));
             Assert.Equal(new object[] { 0 }, Output(component, 3));
             Assert.Equal(Enumerable.Range(0, 6).Cast<object>(), Output(component, 4));

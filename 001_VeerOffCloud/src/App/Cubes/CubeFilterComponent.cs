@@ -63,12 +63,12 @@ namespace App.Cubes
             if (Locked)
                 return;
 
-            DisplayMaterial cubeMaterial = new(Color.FromArgb(220, 220, 220));
+            using DisplayMaterial cubeMaterial = new(Color.FromArgb(220, 220, 220));
             // Accepted cubes are drawn more transparent than rejected meshes, so failures stand
             // out.
             cubeMaterial.Transparency = 0.7;
 
-            DisplayMaterial failedMaterial = new(Color.FromArgb(220, 0, 0));
+            using DisplayMaterial failedMaterial = new(Color.FromArgb(220, 0, 0));
             failedMaterial.Transparency = 0.3;
 
             foreach (Mesh cube in Cubes)
@@ -183,7 +183,7 @@ namespace App.Cubes
                     failedIndices.Add(order[index]);
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,
-                        StringTable.bL() + index + StringTable.bl());
+                        StringTable.bL() + order[index] + StringTable.bl());
 
                     continue;
                 }
@@ -195,7 +195,7 @@ namespace App.Cubes
                     FailedMeshes.Add(mesh);
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,
-                        StringTable.bL() + index + StringTable.bM() +
+                        StringTable.bL() + order[index] + StringTable.bM() +
                         StringTable.bm() +
                         mesh.Vertices.Count + StringTable.bN() +
                         mesh.Faces.Count + StringTable.bn());
@@ -213,7 +213,7 @@ namespace App.Cubes
                         hasNonQuad = true;
                         AddRuntimeMessage(
                             GH_RuntimeMessageLevel.Warning,
-                            StringTable.bL() + index + StringTable.bO() +
+                            StringTable.bL() + order[index] + StringTable.bO() +
                             faceNumber + StringTable.bo());
 
                         break;
@@ -243,7 +243,7 @@ namespace App.Cubes
                     FailedMeshes.Add(mesh);
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,
-                        StringTable.bL() + index + StringTable.bP());
+                        StringTable.bL() + order[index] + StringTable.bP());
 
                     continue;
                 }
@@ -256,7 +256,7 @@ namespace App.Cubes
                     FailedMeshes.Add(mesh);
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,
-                        StringTable.bL() + index + StringTable.bp() + reason);
+                        StringTable.bL() + order[index] + StringTable.bp() + reason);
 
                     continue;
                 }
@@ -471,6 +471,13 @@ namespace App.Cubes
             cube.Faces.AddFace(2, 3, 7, 6);
             cube.Faces.AddFace(1, 2, 6, 5);
             cube.Faces.AddFace(0, 4, 7, 3);
+
+            // These windings point outward when the bottom corners run anticlockwise seen from the
+            // top; for corners that run the other way every face is turned round.
+            if (Vector3d.CrossProduct(points[1] - points[0], points[3] - points[0]) * (points[4] - points[0]) < 0)
+            {
+                cube.Flip(false, false, true);
+            }
 
             cube.Normals.ComputeNormals();
             cube.Compact();

@@ -50,7 +50,7 @@ public class MeshVertexColorizer : ComponentBase
             if (this.previewMeshes.Count == 0)
                 return;
 
-            Rhino.Display.DisplayMaterial material = new Rhino.Display.DisplayMaterial();
+            using Rhino.Display.DisplayMaterial material = new Rhino.Display.DisplayMaterial();
             foreach (Rhino.Geometry.Mesh mesh in this.previewMeshes)
                 if (mesh != null)
                     args.Display.DrawMeshShaded(mesh, material);
@@ -107,7 +107,8 @@ public class MeshVertexColorizer : ComponentBase
 
         for (int i = 0; i < meshesList.Count; i++)
         {
-            Rhino.Geometry.Mesh RhinoMesh = meshesList[i];
+            // Cleaning runs on a copy, so the mesh handed in by the upstream component stays as it was.
+            Rhino.Geometry.Mesh RhinoMesh = meshesList[i].DuplicateMesh();
             if (!RhinoMesh.IsValid)
             {
                 this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Warning, Tables.StringTable.bZ());

@@ -57,7 +57,7 @@ public class VertexColorComponent : ComponentBase
 
         // A default material is used; the shaded look comes from the colours carried by each
         // preview mesh.
-        Rhino.Display.DisplayMaterial rPPDisplayMaterial = new Rhino.Display.DisplayMaterial();
+        using Rhino.Display.DisplayMaterial rPPDisplayMaterial = new Rhino.Display.DisplayMaterial();
         foreach (Mesh qoElement in Qo)
         {
             if(qoElement == null) continue;
@@ -113,7 +113,8 @@ public class VertexColorComponent : ComponentBase
 
         for (int i = 0; i < rPPInMeshes.Count; i++)
         {
-            Mesh mesh = rPPInMeshes[i];
+            // Cleaning runs on a copy, so the mesh handed in by the upstream component stays as it was.
+            Mesh mesh = rPPInMeshes[i].DuplicateMesh();
             Grasshopper.Kernel.Data.GH_Path rPPPath = new Grasshopper.Kernel.Data.GH_Path(i);
 
 
