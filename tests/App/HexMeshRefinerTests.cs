@@ -106,10 +106,10 @@ namespace Tests.App
 
             (attributes, topology) = HexCells.Row(2, null, 2);
             HexMeshRefiner.Refine(attributes, topology, 0, true);
-            // The flat cell lies at y = 0, the cores around y = 0.5: it comes first, and the cores'
-            // height follows their group to position 1.
+            // The flat cell lies at y = 0, the cores around y = 0.5: it comes first, and each
+            // height follows its group, the cores' to position 1 and the flat cell's to 0.
             Assert.Equal("2 | 0,1", Groups(attributes.MaterialGroupRefs));
-            Assert.Equal(new[] { 1, 1, 1 }, attributes.UvMarks);
+            Assert.Equal(new[] { 1, 1, 0 }, attributes.UvMarks);
         }
 
         [Fact]
@@ -197,6 +197,13 @@ namespace Tests.App
             var u = new Vector3d(-4 / Math.Sqrt(5) - 4.0 / 3, 4 / Math.Sqrt(5) - 4.0 / 3, 0);
             u.Normalize();
             AssertPoint(u.x * (4 - UnitDiameter), u.y * (4 - UnitDiameter), 4 - UnitDiameter, shifted[0]);
+
+            // A lone strut in mode 4: its outline runs from start to end and keeps its diameter.
+            (attributes, topology) = HexCells.Row(1);
+            HexMeshRefiner.Refine(attributes, topology, 0, false);
+            var lone = HexCells.Struts(attributes, topology, new List<double> { 0.2 }, offsetMode: 4);
+            Assert.Equal(2, Assert.Single(lone.SegmentSets).Count);
+            Assert.Equal(UnitDiameter, Assert.Single(Assert.Single(lone.CurveKnots)), 12);
         }
 
         [Theory]

@@ -31,6 +31,14 @@ namespace Tests.App
             Assert.Equal(new[] { new List<int> { 3 }, new List<int> { 4 }, new List<int> { 2 }, new List<int> { 1 } }, triangles);
             Assert.Equal(new[] { new List<int> { 3, 3, 3 }, new List<int> { 4, 4, 4 }, new List<int> { 2, 2, 2 }, new List<int> { 1, 1, 1 } }, indices);
             Assert.Equal(triangles, lines);
+
+            // A flat triangle and a wall of equal area on their shared edge: half the area is
+            // steep, which passes the default fraction 0.05 but not a given 0.6, so the vote makes it flat.
+            var wall = Meshes.Make(new[] { new double[] { 0, 0, 0 }, new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 }, new double[] { 0, 0, 1 } },
+                new[] { 0, 1, 2 }, new[] { 0, 3, 1 });
+            Assert.Equal(new List<int> { 1, 1 }, Ops.ClassifyTriangleIds(wall, false));
+            Assert.Equal(new List<int> { 2, 2 }, Ops.ClassifyTriangleIds(wall, false, steepAreaFraction: 0.6));
+            Assert.Equal(new[] { new List<int> { 2, 2 } }, Ops.ClassifyTriangleLabels(wall, steepAreaFraction: 0.6).Item1);
         }
 
         [Fact]

@@ -181,11 +181,15 @@ namespace Tests.App
                 new DCurve3(new[] { new Vector3d(0, 9, 0) }),
             };
 
-            var (message, polylines) = new PolylineExtractor().ExtractPolylines(Triangle, curves, new List<double> { 2, 1, 2 }, tolerance: 5, level: 7);
+            var (message, polylines) = new PolylineExtractor().ExtractPolylines(Triangle, curves, new List<double> { 2, 1, 2 });
 
             Assert.Equal("GetText13", message);
             var polyline = Assert.Single(polylines);
             Assert.Equal(new[] { new Vector3d(0, 0, 0), new Vector3d(3, 0, 0) }, polyline.Vertices);
+
+            // A given level and tolerance are the ones used: level 1 now, and a bump of 0.01 is kept.
+            polyline = Assert.Single(new PolylineExtractor().ExtractPolylines(Triangle, curves, new List<double> { 1, 2, 1 }, tolerance: 0.001, level: 1).Item2);
+            Assert.Equal(curves[0].Vertices, polyline.Vertices);
         }
 
         [Fact]

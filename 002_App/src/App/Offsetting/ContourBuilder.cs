@@ -41,8 +41,7 @@ namespace App.Offsetting
                 return (message, meshType, values);
             }
 
-            // Mode and scale are not forwarded; 0 and 1 are always passed.
-            var valueTuple = MeshLabelingHelpers.PolylineOps.A(mesh, vertexValues, targetValues, distance, 0, 1);
+            var valueTuple = MeshLabelingHelpers.PolylineOps.A(mesh, vertexValues, targetValues, distance, mode, scale);
             meshType = valueTuple.Item1;
             values = valueTuple.Item2;
 

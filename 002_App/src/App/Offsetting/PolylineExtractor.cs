@@ -33,8 +33,7 @@ namespace App.Offsetting
                 return (message, toolpath);
             }
 
-            // Always passes 0.3 and 2, whatever tolerance and level are given.
-            toolpath = MeshLabelingHelpers.PolylineOps.A(mesh, curves, values, 0.3, 2);
+            toolpath = MeshLabelingHelpers.PolylineOps.A(mesh, curves, values, tolerance, level);
 
             return (message, toolpath);
         }

@@ -1288,7 +1288,7 @@ namespace Geometry.Meshing
                 {
                     MeshModel.Polyline outline = new MeshModel.Polyline();
                     outline.AddPoint(paths[scope.kn].A(0));
-                    if (paths[scope.kn].Count > 3)
+                    if (paths[scope.kn].Count > 1)
                     {
                         i = 0;
                         while (i < paths[scope.kn].Count - 2)
@@ -1391,9 +1391,9 @@ namespace Geometry.Meshing
 
             List<List<double>> densityGroups = new List<List<double>>();
             int densityOffset = 0;
-            // Groups hold one value per outline segment, taken in order. Outlines with fewer
-            // points than their path, as in the mode 4 and mode 1 short cases, make the groups
-            // fall out of step with the struts. GetRange throws if the total runs past the list.
+            // Groups hold one value per outline segment, taken in order. Every outline has as
+            // many points as its path, so the groups stay in step with the struts. GetRange
+            // throws if the total runs past the list.
             foreach (MeshModel.Polyline current in outlines)
             {
                 int size = current.Count - 1;

@@ -541,9 +541,9 @@ namespace Geometry.Meshing {
 				}
 				int[] previousHeights = state.Heights.Clone() as int[];
 				state.OuterIndex = 0;
-				while (state.OuterIndex < state.Faces.Count) {
-					// Core heights are remapped into the new group positions so that height still
-					// indexes its group. New elements keep their unranked height.
+				while (state.OuterIndex < state.Heights.Length) {
+					// Heights of core and new elements alike are remapped into the new group
+					// positions, so that height still indexes its group.
 					state.Heights[state.OuterIndex] = ranks[state.Depths[state.OuterIndex]][previousHeights[state.OuterIndex]];
 					state.OuterIndex++;
 				}

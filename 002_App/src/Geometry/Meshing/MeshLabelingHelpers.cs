@@ -78,10 +78,9 @@ namespace Geometry.Meshing {
 
                     }
 
-                    // The fixed 0.05 is used here, so the steepAreaFraction argument has no
-                    // effect. A group with zero total area gives NaN, which fails this test and
-                    // goes on to the direction vote.
-                    if (steepArea / areas.Sum() >= 0.05) {
+                    // A group with zero total area gives NaN, which fails this test and goes on to
+                    // the direction vote.
+                    if (steepArea / areas.Sum() >= steepAreaFraction) {
                         triangleLabel = Enumerable.Repeat(1, triangles.Count).ToList();
 
                         lineLabel = Enumerable.Repeat(1, lines.Count).ToList();
@@ -205,8 +204,7 @@ namespace Geometry.Meshing {
 
                     }
 
-                    // The fixed 0.05 is used here as well, so steepAreaFraction is ignored.
-                    if (steepArea / areas.Sum() >= 0.05) {
+                    if (steepArea / areas.Sum() >= steepAreaFraction) {
                         label = Enumerable.Repeat(1, triangles.Count).ToList();
                     }
                     else {
@@ -608,8 +606,9 @@ namespace Geometry.Meshing {
                         while (frontier.Count > 0) {
                             var (endpoint, atEnd) = frontier.Dequeue();
 
+                            bool attached = false;
                             foreach (GridCell cell in NeighborCells(ToGridCell(endpoint, tolerance))) {
-                                if (grid.TryGetValue(cell, out var candidates)) {
+                                if (!attached && grid.TryGetValue(cell, out var candidates)) {
                                     foreach (var (candidateIndex, candidatePoint) in candidates) {
                                         if (!used.Contains(candidateIndex)) {
                                             Line3d candidate = lines[candidateIndex];
@@ -617,15 +616,16 @@ namespace Geometry.Meshing {
                                             Vector3d candidateEnd = candidate.PointAt(1).ToVector3d();
 
                                             // Each endpoint takes the first unused match it finds,
-                                            // because of the break. A vertex where three or more
-                                            // lines meet still joins only one of them per dequeued
-                                            // endpoint.
+                                            // in whichever neighbouring cell, because of the break
+                                            // and attached. A vertex where three or more lines meet
+                                            // still joins only one of them per dequeued endpoint.
                                             if ((candidateStart - endpoint).Length < tolerance) {
                                                 used.Add(candidateIndex);
                                                 if (atEnd) polyline.AppendVertex(candidateEnd);
                                                 else polyline.InsertVertex(0, candidateEnd);
                                                 chainLabels.Add(labels[candidateIndex]);
                                                 frontier.Enqueue((candidateEnd, atEnd));
+                                                attached = true;
                                                 break;
                                             }
                                             else if ((candidateEnd - endpoint).Length < tolerance) {
@@ -634,6 +634,7 @@ namespace Geometry.Meshing {
                                                 else polyline.InsertVertex(0, candidateStart);
                                                 chainLabels.Add(labels[candidateIndex]);
                                                 frontier.Enqueue((candidateStart, atEnd));
+                                                attached = true;
                                                 break;
                                             }
                                         }
