@@ -15,18 +15,20 @@ namespace Tests.G4
         {
             var accessor = model.CreateAccessor();
             var view = model.UseBufferView(MemoryMarshal.AsBytes<float>(values).ToArray(), 0, null, 0, BufferMode.ARRAY_BUFFER);
-            accessor.SetVertexData(view, 0, values.Length / (dimensions == DimensionType.VEC3 ? 3 : 1), new SharpGLTF.Memory.AttributeFormat(dimensions));
+            accessor.SetVertexData(view, 0, values.Length / (dimensions == DimensionType.VEC4 ? 4 : dimensions == DimensionType.VEC3 ? 3 : 1), new SharpGLTF.Memory.AttributeFormat(dimensions));
             return accessor;
         }
 
-        static byte[] Triangle(bool withThickness)
+        static byte[] Triangle(bool withThickness, bool withAlpha = false)
         {
             var model = ModelRoot.CreateModel();
             var mesh = model.CreateMesh("m");
             var primitive = mesh.CreatePrimitive();
             primitive.SetVertexAccessor("POSITION", Floats(model, new float[] { 0, 0, 0, 1, 0, 0, 0, 2, 0 }, DimensionType.VEC3));
             primitive.SetVertexAccessor("NORMAL", Floats(model, new float[] { 0, 0, 1, 0, 0, 1, 0, 0, 1 }, DimensionType.VEC3));
-            primitive.SetVertexAccessor("COLOR_0", Floats(model, new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 }, DimensionType.VEC3));
+            primitive.SetVertexAccessor("COLOR_0", withAlpha
+                ? Floats(model, new float[] { 1, 0, 0, 1, 0, 1, 0, 0.5f, 0, 0, 1, 1 }, DimensionType.VEC4)
+                : Floats(model, new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 }, DimensionType.VEC3));
             if (withThickness)
                 primitive.SetVertexAccessor("_WALLTHICKNESS", Floats(model, new float[] { 0.5f, 0.25f, 2 }, DimensionType.SCALAR));
             var indices = model.CreateAccessor();
@@ -69,6 +71,11 @@ namespace Tests.G4
             Assert.Equal(IOCode.Ok, result.code);
             Assert.Equal(1, Assert.Single(builder.Meshes).TriangleCount);
             Assert.Empty(builder.Metadata[0]);
+
+            // Colours with an alpha component load too, as their red, green and blue.
+            (result, builder) = Read(Triangle(withThickness: false, withAlpha: true));
+            Assert.Equal(IOCode.Ok, result.code);
+            Assert.Equal(new Vector3f(0, 1, 0), Assert.Single(builder.Meshes).GetVertexColor(1));
         }
 
         [Fact]

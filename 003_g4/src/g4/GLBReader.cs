@@ -36,9 +36,8 @@ namespace g4 {
                 List<Vector3f> vertices = mesh.GetVertexAccessor("POSITION").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z));
 
                 List<Vector3f> normals = mesh.VertexAccessors.ContainsKey("NORMAL") ? mesh.GetVertexAccessor("NORMAL").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
-                // COLOR_0 is read as three components. A four-component color accessor fails here
-                // and goes to the outer catch.
-                List<Vector3f> colors = mesh.VertexAccessors.ContainsKey("COLOR_0") ? mesh.GetVertexAccessor("COLOR_0").AsVector3Array().ToList().ConvertAll(vec3 => new Vector3f(vec3.X, vec3.Y, vec3.Z)) : null;
+                // COLOR_0 may hold three or four components; red, green and blue are kept.
+                List<Vector3f> colors = mesh.VertexAccessors.ContainsKey("COLOR_0") ? mesh.GetVertexAccessor("COLOR_0").AsColorArray().ToList().ConvertAll(vec4 => new Vector3f(vec4.X, vec4.Y, vec4.Z)) : null;
 
                 List<float> thicknesses = null;
                 // The thickness attribute is optional. Any failure to read it means the mesh is

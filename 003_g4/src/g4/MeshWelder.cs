@@ -99,7 +99,7 @@ namespace g4
 
             // mapV is indexed by the source vertex ID and holds the welded index. Triangles are
             // rebuilt through it.
-            int vcount = mesh.VertexCount;
+            int vcount = mesh.MaxVertexID;
             // This array of mappings from the old vertex indices to the new welded vertex indices
             int[] mapV = new int[ vcount ];
 
@@ -170,7 +170,7 @@ namespace g4
 
             var vcount = mesh.VertexCount;
             // This array of mappings from the old indices to the new index vertices is used to build the triangles
-            int[] mapV = new int[vcount];
+            int[] mapV = new int[mesh.MaxVertexID];
 
             // Make a grid proportional to the size of the bounding box.
             // Determine a reasonable max dim based on the vertex count
