@@ -110,6 +110,13 @@ namespace Tests.App
             // height follows its group, the cores' to position 1 and the flat cell's to 0.
             Assert.Equal("2 | 0,1", Groups(attributes.MaterialGroupRefs));
             Assert.Equal(new[] { 1, 1, 0 }, attributes.UvMarks);
+
+            // Bottom and back faces: depth 0 holds only the back's flat cell, behind an empty group,
+            // so it is not ranked and keeps its height; at depth 1 the bottom's flat cell follows its group.
+            (attributes, topology) = HexCells.Row(1, null, 0, 3);
+            HexMeshRefiner.Refine(attributes, topology, 0, true);
+            Assert.Equal(" | 1 ; 0 | 2", Groups(attributes.MaterialGroupRefs));
+            Assert.Equal(new[] { 0, 1, 1 }, attributes.UvMarks);
         }
 
         [Fact]

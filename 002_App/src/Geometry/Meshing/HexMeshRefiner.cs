@@ -543,8 +543,11 @@ namespace Geometry.Meshing {
 				state.OuterIndex = 0;
 				while (state.OuterIndex < state.Heights.Length) {
 					// Heights of core and new elements alike are remapped into the new group
-					// positions, so that height still indexes its group.
-					state.Heights[state.OuterIndex] = ranks[state.Depths[state.OuterIndex]][previousHeights[state.OuterIndex]];
+					// positions, so that height still indexes its group. A group past the ranked
+					// leading positions was not moved, so its elements keep their height.
+					if (previousHeights[state.OuterIndex] < ranks[state.Depths[state.OuterIndex]].Count) {
+						state.Heights[state.OuterIndex] = ranks[state.Depths[state.OuterIndex]][previousHeights[state.OuterIndex]];
+					}
 					state.OuterIndex++;
 				}
 			}
