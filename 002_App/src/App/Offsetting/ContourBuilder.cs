@@ -41,9 +41,7 @@ namespace App.Offsetting
                 return (message, meshType, values);
             }
 
-            var valueTuple = MeshLabelingHelpers.PolylineOps.A(mesh, vertexValues, targetValues, distance, mode, scale);
-            meshType = valueTuple.Item1;
-            values = valueTuple.Item2;
+            (meshType, values) = MeshLabelingHelpers.PolylineOps.OffsetContourLevels(mesh, vertexValues, targetValues, distance, mode, scale);
 
             return (message, meshType, values);
         }

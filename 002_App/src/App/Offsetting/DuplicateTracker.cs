@@ -13,23 +13,23 @@ namespace App.Offsetting
         public (string, HashSet<T>, List<bool>) DistinctWithDuplicateFlags<T>(List<T> values)
         {
             // The set holds each value once; its order in the message follows HashSet enumeration.
-            var r = new HashSet<T>(values);
-            List<bool> rb = new List<bool>();
+            var distinct = new HashSet<T>(values);
+            List<bool> flags = new List<bool>();
             HashSet<T> seen = new HashSet<T>();
             foreach (T item in values)
             {
                 // The first occurrence gets false and every later repeat gets true, so the flag
                 // list matches the input length.
                 if (seen.Contains(item))
-                    rb.Add(true);
+                    flags.Add(true);
                 else
                 {
                     seen.Add(item);
-                    rb.Add(false);
+                    flags.Add(false);
                 }
             }
-            var rs = StringResources.GetText14() + string.Join(StringResources.GetText15(), r) + StringResources.GetText16() + string.Join(StringResources.GetText15(), rb);
-            return (rs, r, rb);
+            var message = StringResources.GetText14() + string.Join(StringResources.GetText15(), distinct) + StringResources.GetText16() + string.Join(StringResources.GetText15(), flags);
+            return (message, distinct, flags);
         }
     }
 }

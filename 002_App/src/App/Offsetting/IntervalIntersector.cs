@@ -12,12 +12,10 @@ namespace App.Offsetting
     {
         public (string, double[]) IntersectIntervals(double[][] intervals)
         {
-            double[] c = new double[2];
             // Fewer than two intervals give a null result, not the single interval.
             if (intervals == null || intervals.Length < 2)
             {
-                c = null;
-                return (StringResources.GetText17(), c);
+                return (StringResources.GetText17(), null);
             }
 
             double start = intervals[0][0];
@@ -30,14 +28,11 @@ namespace App.Offsetting
                 // it.
                 if (start > end)
                 {
-                    c = null;
-                    return (StringResources.GetText22(), c);
+                    return (StringResources.GetText22(), null);
                 }
             }
             
-            c[0] = start;
-            c[1] = end;
-            return ($"{StringResources.GetText20()}{start}{StringResources.GetText15()}{end}{StringResources.GetText21()}", c);
+            return ($"{StringResources.GetText20()}{start}{StringResources.GetText15()}{end}{StringResources.GetText21()}", new[] { start, end });
         }
     }
 }

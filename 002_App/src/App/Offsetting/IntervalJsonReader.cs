@@ -23,13 +23,11 @@ namespace App.Offsetting
             // so a missing key throws.
             var deserializedBoundaryIntervalNumberList = JsonSerializer.Deserialize<List<Dictionary<string, double>>>(json, jsonSerializerOptions);
 
-            double[] c = new double[2];
             // Fewer than two intervals gives a null result; beyond the first two, extra entries
             // are ignored.
             if (deserializedBoundaryIntervalNumberList.Count < 2)
             {
-                c = null;
-                return (StringResources.GetText17(), c);
+                return (StringResources.GetText17(), null);
             }
             // The overlap runs from the larger start to the smaller end.
             double start = Math.Max(deserializedBoundaryIntervalNumberList[0][StringResources.GetText18()], deserializedBoundaryIntervalNumberList[1][StringResources.GetText18()]);
@@ -37,13 +35,10 @@ namespace App.Offsetting
             // Touching intervals count, e.g. 1 to 3 and 3 to 5 give 3 to 3.
             if (start <= end)
             {
-                c[0] = start;
-                c[1] = end;
-                return ($"{StringResources.GetText20()}{start}{StringResources.GetText15()}{end}{StringResources.GetText21()}", c);
+                return ($"{StringResources.GetText20()}{start}{StringResources.GetText15()}{end}{StringResources.GetText21()}", new[] { start, end });
             }
 
-            c = null;
-            return (StringResources.GetText22(), c);
+            return (StringResources.GetText22(), null);
         }
 
         public (string, double[]) ParseCenterWidth(string json)
@@ -56,14 +51,13 @@ namespace App.Offsetting
             var values = JsonSerializer.Deserialize<CenterWidthDto>(json, jsonSerializerOptions);
             var start = values.Center - values.Width / 2;
             var end = values.Center + values.Width / 2;
-            var values2 = new StartEndDto
+            var interval = new StartEndDto
             {
                 Start = start,
                 End = end,
             };
-            var valuesJson = JsonSerializer.Serialize(values2);
-            double[] r = { start, end };
-            return (valuesJson, r);
+            var valuesJson = JsonSerializer.Serialize(interval);
+            return (valuesJson, new[] { start, end });
         }
 
         public class CenterWidthDto

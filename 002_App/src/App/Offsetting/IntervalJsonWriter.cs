@@ -25,8 +25,7 @@ namespace App.Offsetting
                 End = end,
             };
             var valuesJson = JsonSerializer.Serialize(values);
-            double[] r = { start, end };
-            return (valuesJson, r);
+            return (valuesJson, new[] { start, end });
         }
 
         public class IntervalDto

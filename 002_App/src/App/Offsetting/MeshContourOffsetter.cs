@@ -25,19 +25,19 @@ namespace App.Offsetting
             }
             double minZ = zValues.Min();
 
-            var lineParameter = MeshLabelingHelpers.A(toolRadius);
+            var lineParameter = MeshLabelingHelpers.GetOffsetLineParameters(toolRadius);
             // Largest centroid-to-vertex distance caps how many inward steps can still fit inside
             // the outline.
             double maxDistance = 0;
             var center = polylines[0].GetCentroid();
             foreach (var vertex in polylines[0])
             {
-                double distance = PathConverter.A(center, vertex);
+                double distance = PathConverter.Distance(center, vertex);
                 if (distance > maxDistance) maxDistance = distance;
             }
 
-            var minOffsetTool = toolRadius / lineParameter.df;
-            var maxOffsetTool = toolRadius / lineParameter.dF;
+            var minOffsetTool = toolRadius / lineParameter.OffsetDivisor;
+            var maxOffsetTool = toolRadius / lineParameter.StepDivisor;
             var dh = 2 * minOffsetTool;
 
             // Step count is at least one from the range, e.g. range 10 and step 3 gives 3.
@@ -49,31 +49,31 @@ namespace App.Offsetting
                 times = (int)(maxDistance / maxOffsetTool);
             }
 
-            PathD polyTreeD = PathConverter.b(polylines[0]);
-            PathsD polyTreeDPaths = new PathsD();
-            polyTreeDPaths.Add(polyTreeD);
-            var outline = MeshLabelingHelpers.PolylineOps.A(polyTreeDPaths, maxOffsetTool, times, OffsetOptions.OffsetDefaults.DU);
+            PathD outlinePath = PathConverter.ToPath(polylines[0]);
+            PathsD outlinePaths = new PathsD();
+            outlinePaths.Add(outlinePath);
+            var levels = MeshLabelingHelpers.PolylineOps.OffsetInward(outlinePaths, maxOffsetTool, times, JoinType.Round);
 
-            List<PolyLine3d> toolpathstest = new List<PolyLine3d>();
-            foreach (var PolyTreeD in outline)
+            List<PolyLine3d> rings = new List<PolyLine3d>();
+            foreach (var level in levels)
             {
-                var toolpathstemp = new List<PolyLine3d>();
-                foreach (PathD pathD in PolyTreeD)
+                var levelPaths = new List<PolyLine3d>();
+                foreach (PathD pathD in level)
                 {
-                    var toolpath = PathConverter.A(pathD);
-                    toolpathstemp.Add(toolpath);
+                    var toolpath = PathConverter.ToPolyline(pathD);
+                    levelPaths.Add(toolpath);
                 }
 
                 // Each offset level keeps only its longest path, so islands split off at that
                 // level are dropped.
-                if (toolpathstemp.Any())
+                if (levelPaths.Any())
                 {
-                    PolyLine3d tool = toolpathstemp.OrderByDescending(a => a.GetTotalLength()).First();
-                    toolpathstest.Add(tool);
+                    PolyLine3d tool = levelPaths.OrderByDescending(a => a.GetTotalLength()).First();
+                    rings.Add(tool);
                 }
             }
 
-            foreach (var pl in toolpathstest)
+            foreach (var pl in rings)
             {
                 for (int i = 0; i < pl.Count(); i++)
                 {
@@ -83,10 +83,10 @@ namespace App.Offsetting
                     node.z = minZ - dh;
                     pl[i] = node;
                 }
-                PathConverter.d(pl, 0.05);
+                PathConverter.Simplify(pl, 0.05);
             }
 
-            return MeshLabelingHelpers.PolylineOps.A(toolpathstest, true, false);
+            return MeshLabelingHelpers.PolylineOps.FinishRings(rings, true, false);
         }
 
         /// <summary>
@@ -116,17 +116,17 @@ namespace App.Offsetting
             }
             double minZ = zValues.Min();
 
-            var lineParameter = MeshLabelingHelpers.A(tool_R);
+            var lineParameter = MeshLabelingHelpers.GetOffsetLineParameters(tool_R);
             double maxDistance = 0;
             var center = polylines[0].GetCentroid();
             foreach (var vertex in polylines[0])
             {
-                double distance = PathConverter.A(center, vertex);
+                double distance = PathConverter.Distance(center, vertex);
                 if (distance > maxDistance) maxDistance = distance;
             }
 
-            var minOffsetTool = tool_R / lineParameter.df;
-            var maxOffsetTool = tool_R / lineParameter.dF;
+            var minOffsetTool = tool_R / lineParameter.OffsetDivisor;
+            var maxOffsetTool = tool_R / lineParameter.StepDivisor;
             var dh = 2 * minOffsetTool;
 
             // Step count is at least one, then capped by the outline's reach below.
@@ -137,30 +137,30 @@ namespace App.Offsetting
                 times = (int)(maxDistance / maxOffsetTool);
             }
 
-            PathD polyTreeD = PathConverter.b(polylines[0]);
-            PathsD polyTreeDPaths = new PathsD();
-            polyTreeDPaths.Add(polyTreeD);
-            var outline = MeshLabelingHelpers.PolylineOps.A(polyTreeDPaths, maxOffsetTool, times, OffsetOptions.OffsetDefaults.DU);
+            PathD outlinePath = PathConverter.ToPath(polylines[0]);
+            PathsD outlinePaths = new PathsD();
+            outlinePaths.Add(outlinePath);
+            var levels = MeshLabelingHelpers.PolylineOps.OffsetInward(outlinePaths, maxOffsetTool, times, JoinType.Round);
 
-            List<PolyLine3d> toolpathstest = new List<PolyLine3d>();
-            foreach (var PolyTreeD in outline)
+            List<PolyLine3d> rings = new List<PolyLine3d>();
+            foreach (var level in levels)
             {
-                var toolpathstemp = new List<PolyLine3d>();
-                foreach (PathD pathD in PolyTreeD)
+                var levelPaths = new List<PolyLine3d>();
+                foreach (PathD pathD in level)
                 {
-                    var toolpath = PathConverter.A(pathD);
-                    toolpathstemp.Add(toolpath);
+                    var toolpath = PathConverter.ToPolyline(pathD);
+                    levelPaths.Add(toolpath);
 
                 }
                 // Keeps the longest path per level; empty levels add nothing.
-                if (toolpathstemp.Any())
+                if (levelPaths.Any())
                 {
-                    PolyLine3d tool = toolpathstemp.OrderByDescending(a => a.GetTotalLength()).First();
-                    toolpathstest.Add(tool);
+                    PolyLine3d tool = levelPaths.OrderByDescending(a => a.GetTotalLength()).First();
+                    rings.Add(tool);
                 }
             }
 
-            foreach (var pl in toolpathstest)
+            foreach (var pl in rings)
             {
                 for (int i = 0; i < pl.Count(); i++)
                 {
@@ -168,10 +168,10 @@ namespace App.Offsetting
                     node.z = minZ - dh;
                     pl[i] = node;
                 }
-                PathConverter.d(pl, 0.05);
+                PathConverter.Simplify(pl, 0.05);
             }
 
-            toolpaths = MeshLabelingHelpers.PolylineOps.A(toolpathstest, true, false);
+            toolpaths = MeshLabelingHelpers.PolylineOps.FinishRings(rings, true, false);
 
             return toolpaths;
         }

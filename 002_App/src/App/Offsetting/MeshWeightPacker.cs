@@ -32,14 +32,12 @@ namespace App.Offsetting
 
             // Points are flattened to x, y, z triples for the solver.
             var verticeList = points.SelectMany(v => new List<double> { v.x, v.y, v.z }).ToList();
-            var valueTuple = MeshWeightSolver.A(mesh, verticeList.ToArray(), values.ToArray(), boundaryIndices.ToArray(), count, factor, weights.ToArray());
-            var ds = valueTuple.Item1;
-            var s = valueTuple.Item2;
+            var (relaxed, residuals) = MeshWeightSolver.Relax(mesh, verticeList.ToArray(), values.ToArray(), boundaryIndices.ToArray(), count, factor, weights.ToArray());
 
-            // sd is returned as all zeros, one per triangle.
-            var sd = new List<double>(new double[mesh.TriangleCount]);
+            // The last list is returned as all zeros, one per triangle.
+            var triangleZeros = new List<double>(new double[mesh.TriangleCount]);
 
-            return (StringResources.GetText29() + string.Join(StringResources.GetText10(), ds), ds, s, sd);
+            return (StringResources.GetText29() + string.Join(StringResources.GetText10(), relaxed), relaxed, residuals, triangleZeros);
         }
     }
 }

@@ -11,12 +11,12 @@ namespace App.Offsetting
     public static class PathConverter
     {
         /// <summary>Distance between the two points.</summary>
-        public static double A(Vector3d center, Vector3d vertex)
+        public static double Distance(Vector3d center, Vector3d vertex)
         {
             return center.Distance(vertex);
         }
 
-        public static PolyLine3d A(PathD path)
+        public static PolyLine3d ToPolyline(PathD path)
         {
             var polyline = new PolyLine3d();
             foreach (PointD point in path)
@@ -24,7 +24,7 @@ namespace App.Offsetting
             return polyline;
         }
 
-        public static PathD b(PolyLine3d polyline)
+        public static PathD ToPath(PolyLine3d polyline)
         {
             var path = new PathD();
             foreach (Vector3d vertex in polyline)
@@ -36,20 +36,11 @@ namespace App.Offsetting
         /// Simplification in place: MeshLabelingHelpers.PolylineOps.SimplifyPolyline compacts the
         /// kept vertices to the front, and the removed ones are then dropped from the end.
         /// </summary>
-        public static int d(PolyLine3d polyline, double tolerance)
+        public static int Simplify(PolyLine3d polyline, double tolerance)
         {
             int removed = MeshLabelingHelpers.PolylineOps.SimplifyPolyline(polyline, tolerance);
             polyline.RemoveLastVertices(removed);
             return removed;
-        }
-    }
-
-    public static class OffsetOptions
-    {
-        public static class OffsetDefaults
-        {
-            /// <summary>The join used for the inward offsets: corners that open up are rounded.</summary>
-            public static readonly JoinType DU = JoinType.Round;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace App.Offsetting
                 return (message, toolpath);
             }
 
-            toolpath = MeshLabelingHelpers.PolylineOps.A(mesh, curves, values, tolerance, level);
+            toolpath = MeshLabelingHelpers.PolylineOps.ExtractLevelPolylines(mesh, curves, values, tolerance, level);
 
             return (message, toolpath);
         }

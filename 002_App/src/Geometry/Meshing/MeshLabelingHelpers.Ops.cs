@@ -7,19 +7,19 @@ using g4;
 
 namespace Geometry.Meshing {
     public partial class MeshLabelingHelpers {
-        /// <summary>Divisors of the tool radius: R / df is the small offset, R / dF the inward step.</summary>
+        /// <summary>Divisors of the tool radius: R / OffsetDivisor is the small offset, R / StepDivisor the inward step.</summary>
         public class OffsetLineParameters {
-            public double df;
-            public double dF;
+            public double OffsetDivisor;
+            public double StepDivisor;
         }
 
         /// <summary>
-        /// The same ratios for every radius: the rings step inward by one tool radius (dF = 1, half
-        /// the tool's diameter) and the small offset is half a radius (df = 2), so the rings are
-        /// lowered by 2·R/df = one radius below the outline.
+        /// The same ratios for every radius: the rings step inward by one tool radius (StepDivisor = 1, half
+        /// the tool's diameter) and the small offset is half a radius (OffsetDivisor = 2), so the rings
+        /// are lowered by 2·R/OffsetDivisor = one radius below the outline.
         /// </summary>
-        public static OffsetLineParameters A(double toolRadius) {
-            return new OffsetLineParameters { df = 2, dF = 1 };
+        public static OffsetLineParameters GetOffsetLineParameters(double toolRadius) {
+            return new OffsetLineParameters { OffsetDivisor = 2, StepDivisor = 1 };
         }
 
         public partial class PolylineOps {
@@ -29,7 +29,7 @@ namespace Geometry.Meshing {
             /// so that a contour at that level exists on the mesh. Item1 is 1 for a closed mesh and
             /// 2 for one with a boundary, or 0 when no level is left.
             /// </summary>
-            public static (int, List<double>) A(DMesh3 mesh, List<double> vertexValues, List<double> targetValues, double distance, int mode, double scale) {
+            public static (int, List<double>) OffsetContourLevels(DMesh3 mesh, List<double> vertexValues, List<double> targetValues, double distance, int mode, double scale) {
                 double shift = (mode == 0 ? 1 : -1) * distance * scale;
                 double min = vertexValues.DefaultIfEmpty(0).Min();
                 double max = vertexValues.DefaultIfEmpty(0).Max();
@@ -44,7 +44,7 @@ namespace Geometry.Meshing {
             /// Offsets the paths inward step, 2·step … times·step (Clipper2, closed polygons), one
             /// PathsD per level; a level the outline is too small for is empty.
             /// </summary>
-            public static List<PathsD> A(PathsD paths, double step, int times, JoinType joinType) {
+            public static List<PathsD> OffsetInward(PathsD paths, double step, int times, JoinType joinType) {
                 List<PathsD> levels = new List<PathsD>();
                 for (int level = 1; level <= times; level++) {
                     levels.Add(Clipper.InflatePaths(paths, -step * level, joinType, EndType.Polygon));
@@ -57,7 +57,7 @@ namespace Geometry.Meshing {
             /// (ChainLinesIntoPolylines); with close, each open one is closed (CloseOpenPolylines).
             /// An empty list gives an empty list.
             /// </summary>
-            public static List<PolyLine3d> A(List<PolyLine3d> polylines, bool close, bool chain) {
+            public static List<PolyLine3d> FinishRings(List<PolyLine3d> polylines, bool close, bool chain) {
                 if (polylines.Count == 0) {
                     return new List<PolyLine3d>();
                 }
@@ -68,14 +68,14 @@ namespace Geometry.Meshing {
             /// <summary>
             /// Takes the curves whose value (values[i], one per curve) equals level, turns each into
             /// a polyline (TryConvertCurve; a curve of fewer than two vertices is skipped) and
-            /// simplifies it within tolerance (PathConverter.d, dropping the vertices it removed).
+            /// simplifies it within tolerance (PathConverter.Simplify, dropping the vertices it removed).
             /// The curves lie on the mesh; the mesh itself is not read.
             /// </summary>
-            public static List<PolyLine3d> A(DMesh3 mesh, List<DCurve3> curves, List<double> values, double tolerance, int level) {
+            public static List<PolyLine3d> ExtractLevelPolylines(DMesh3 mesh, List<DCurve3> curves, List<double> values, double tolerance, int level) {
                 List<PolyLine3d> result = new List<PolyLine3d>();
                 for (int i = 0; i < curves.Count; i++) {
                     if (values[i] == level && TryConvertCurve(curves[i], out PolyLine3d polyline)) {
-                        PathConverter.d(polyline, tolerance);
+                        PathConverter.Simplify(polyline, tolerance);
                         result.Add(polyline);
                     }
                 }

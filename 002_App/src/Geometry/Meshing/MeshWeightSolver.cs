@@ -19,7 +19,7 @@ namespace Geometry.Meshing
         /// <param name="weights">One weight per triangle.</param>
         /// <returns>The value of each vertex after the steps, and how far each one still is from its
         /// neighbours' weighted mean (0 for a fixed vertex or one without neighbours).</returns>
-        public static (List<double>, List<double>) A(DMesh3 mesh, double[] xyz, double[] values, int[] boundary, int count, double factor, double[] weights)
+        public static (List<double>, List<double>) Relax(DMesh3 mesh, double[] xyz, double[] values, int[] boundary, int count, double factor, double[] weights)
         {
             int n = mesh.VertexCount;
             var neighbours = new Dictionary<int, double>[n];
@@ -72,7 +72,7 @@ namespace Geometry.Meshing
             foreach (int v in vertexIds)
                 values[v] = 1;
             double[] weights = Enumerable.Repeat(1.0, mesh.TriangleCount).ToArray();
-            return A(mesh, xyz, values, vertexIds.ToArray(), mesh.VertexCount, 1.0, weights).Item1;
+            return Relax(mesh, xyz, values, vertexIds.ToArray(), mesh.VertexCount, 1.0, weights).Item1;
         }
     }
 }
