@@ -10,7 +10,7 @@ namespace Geometry.Meshing {
 		/// Returns the same attributes and topology instances it was given, after writing the
 		/// refined points, groups, levels and counts back into them.
 		/// </summary>
-		public static global::System.ValueTuple<MeshModel.MeshAttributes, MeshModel.MeshTopology> Refine(MeshModel.MeshAttributes attributes, MeshModel.MeshTopology topology, int level, bool sortByQuality) {
+		public static (MeshModel.MeshAttributes, MeshModel.MeshTopology) Refine(MeshModel.MeshAttributes attributes, MeshModel.MeshTopology topology, int level, bool sortByQuality) {
 			RefineState state = new RefineState();
 			List<List<List<int>>> faces = attributes.MaterialGroupSets;
 			state.OuterIndex = 0;
@@ -21,9 +21,9 @@ namespace Geometry.Meshing {
 			List<int> coreNodeIds = topology.Tags.ToList();
 			List<int> initial_edges = topology.OffsetMarks?.ToList();
 			int[] coreNodeTypes = attributes.NormalMarks;
-			state.VertexLevels = attributes.Colors;
+			state.CoreHeights = attributes.Colors;
 			int[] coreRotations = attributes.ColorMarks;
-			state.EdgeFlags = topology.AnchorPoints;
+			state.AnchorPoints = topology.AnchorPoints;
 			List<int> face_refine = attributes.Visibility;
 			List<g4.Point3d> corePoints = topology.SourcePoints;
 
@@ -47,7 +47,7 @@ namespace Geometry.Meshing {
 			List<int> edgeRefinementCoreElementIndex = new();
 			// There is one list per core element. Each list collects the running indexes of the
 			// new elements created next to that core element.
-			List<List<int>> facesRefined = Enumerable.Range(0, state.Faces.Count).Select(new Func<int, List<int>>(DelegateCache.jj.B)).ToList();
+			List<List<int>> facesRefined = Enumerable.Range(0, state.Faces.Count).Select(new Func<int, List<int>>(DelegateCache.Instance.NewList)).ToList();
 			List<List<int>> refinedSurfaceNodesPerFace = new();
 			List<List<int>> refinedSurfaceFaces = new();
 			List<List<int>> refinedSurfaceNodes = new();
@@ -57,7 +57,7 @@ namespace Geometry.Meshing {
 				for (int j_idx = 0; j_idx < state.Faces.Count; j_idx++) {
 					// Finds the first position in this core element's face list that matches the
 					// marked face. Only positions 0 to 5 count, one per hex face.
-					int edgeIndexInCoreElement = state.Faces[j_idx].FindIndex(new Predicate<int>(matcher.A));
+					int edgeIndexInCoreElement = state.Faces[j_idx].FindIndex(new Predicate<int>(matcher.Matches));
 					if (edgeIndexInCoreElement != -1 && edgeIndexInCoreElement >= 0 && edgeIndexInCoreElement < 6) {
 						edgeRefinements.Add(edgeIndexInCoreElement);
 						refinedSourceFaces.Add(matcher.SourceFace);
@@ -89,18 +89,18 @@ namespace Geometry.Meshing {
 						// of appending.
 						int refineElementIndex = 6 * state.OuterIndex;
 						for (int l_idx = 0; l_idx < facets.GetLength(0); l_idx += 1) {
-							List<int> ll = new ();
+							List<int> facet = new ();
 							for (
 								int m_idx = 0;
 								m_idx < facets.GetLength(1);
 								m_idx++
 							) {
-								ll.Add(orderedFaceVertices[facets[l_idx, m_idx]]);
+								facet.Add(orderedFaceVertices[facets[l_idx, m_idx]]);
 							}
 							if (refineElementIndex + l_idx >= refinedSurfaceFaces.Count) {
-								refinedSurfaceFaces.Add(ll);
+								refinedSurfaceFaces.Add(facet);
 							} else {
-								refinedSurfaceFaces[refineElementIndex + l_idx] = ll;
+								refinedSurfaceFaces[refineElementIndex + l_idx] = facet;
 							}
 						}
 						// The new element's six face ids continue after the existing face sets.
@@ -141,7 +141,7 @@ namespace Geometry.Meshing {
 			refinedCoreElements.AddRange(refinedSurfaceNodesPerFace);
 			refinedSurfaceElements.AddRange(refinedSurfaceFaces);
 
-			List<List<int>> surfaceElementKeys = refinedSurfaceElements.Select(new Func<List<int>, List<int>>(DelegateCache.jj.i)).ToList();
+			List<List<int>> surfaceElementKeys = refinedSurfaceElements.Select(new Func<List<int>, List<int>>(DelegateCache.Instance.FaceKey)).ToList();
 			List<int> deciderProjectEdge = new List<int>();
 			state.UniqueFaces = new List<List<int>>();
 			state.FaceKeys = new List<int>();
@@ -169,9 +169,9 @@ namespace Geometry.Meshing {
 			int numNewElements = refinedSurfaceFaces.Count;
 			int num_refined_surface_nodes = 6;
 			List<int> postRefinementElementsToNodes = refinedCoreElements
-				.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.J))
+				.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items))
 				.ToList()
-				.Select(new Func<int, int>(state.A))
+				.Select(new Func<int, int>(state.UniqueFaceOf))
 				.ToList();
 			List<List<int>> node_projections = new();
 
@@ -199,7 +199,7 @@ namespace Geometry.Meshing {
 			state.Heights = new int[num_refined_including_initial_core_nodes];
 			state.Rotations = new int[num_refined_including_initial_core_nodes];
 			Array.Copy(coreNodeTypes.ToArray(), 0, state.Depths, 0, state.Faces.Count);
-			Array.Copy(state.VertexLevels.ToArray(), 0, state.Heights, 0, state.Faces.Count);
+			Array.Copy(state.CoreHeights.ToArray(), 0, state.Heights, 0, state.Faces.Count);
 			Array.Copy(coreRotations.ToArray(), 0, state.Rotations, 0, state.Faces.Count);
 			int[] numNewRefinedNodesPerNode = new int[num_refined_including_initial_core_nodes - state.Faces.Count];
 			state.Visited = new int[num_refined_including_initial_core_nodes];
@@ -212,16 +212,16 @@ namespace Geometry.Meshing {
 				StepContext context = new StepContext();
 				context.State = state;
 				List<int> indexAndValues = numNewRefinedNodesPerNode
-					.Select(new Func<int, int, Pair<int, int>>(DelegateCache.jj.A))
-					.Where(new Func<Pair<int, int>, bool>(DelegateCache.jj.A))
-					.Select(new Func<Pair<int, int>, int>(DelegateCache.jj.a))
+					.Select(new Func<int, int, Pair<int, int>>(DelegateCache.Instance.ToPair))
+					.Where(new Func<Pair<int, int>, bool>(DelegateCache.Instance.NotAssigned))
+					.Select(new Func<Pair<int, int>, int>(DelegateCache.Instance.PairIndex))
 					.ToList();
 				// The work picks the first element that indexAndValues returns, shifted into the
 				// combined index range.
 				state.OuterIndex = indexAndValues[0] + state.Faces.Count;
 				context.Current = edgeRefinementCoreElementIndex[state.OuterIndex - state.Faces.Count];
 				int coreType = coreNodeTypes[context.Current];
-				context.CurrentGroup = state.VertexLevels[context.Current];
+				context.CurrentGroup = state.CoreHeights[context.Current];
 
 				// Cases 0 and 1 take levels from neighbours on the same refinement face. Case 1
 				// additionally pushes the copied depth one level deeper.
@@ -233,22 +233,22 @@ namespace Geometry.Meshing {
 						// strict >.
 						if (state.Depths[state.LeafIndex] >= state.Depths[context.Current]) {
 							List<int> edgeRefinementNodes = facesRefined[state.LeafIndex]
-								.Select(new Func<int, int>(state.a))
+								.Select(new Func<int, int>(state.ToElement))
 								.ToList()
-								.Where(new Func<int, bool>(state.B))
+								.Where(new Func<int, bool>(state.WasAssigned))
 								.ToList();
 							new_edge_refinement_to_node.AddRange(edgeRefinementNodes);
 						}
 						state.LeafIndex++;
 					}
 					foreach (int neighbour in faces[coreType]
-						.Where(new Func<List<int>, bool>(DelegateCache.jj.j))
-						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.K))
+						.Where(new Func<List<int>, bool>(DelegateCache.Instance.AnyGroup))
+						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items))
 						.ToList()) {
 						int depth = state.Depths[neighbour];
 						int height = state.Heights[neighbour];
 						int rotation = state.Rotations[neighbour];
-						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.b)).ToList()) {
+						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.ToElement)).ToList()) {
 							if (edgeRefinements[refinedNode - state.Faces.Count] == edgeRefinements[state.OuterIndex - state.Faces.Count]) {
 								numNewRefinedNodesPerNode[refinedNode - state.Faces.Count] = 1;
 								state.Visited[refinedNode] = 1;
@@ -259,35 +259,35 @@ namespace Geometry.Meshing {
 						}
 					}
 					List<int> matchingNodes = state.Depths
-						.Select(new Func<int, int, Pair<int, int>>(DelegateCache.jj.B))
-						.Where(new Func<Pair<int, int>, bool>(context.A))
-						.Select(new Func<Pair<int, int>, int>(DelegateCache.jj.C))
+						.Select(new Func<int, int, Pair<int, int>>(DelegateCache.Instance.ToPair))
+						.Where(new Func<Pair<int, int>, bool>(context.AtDepthOrDeeper))
+						.Select(new Func<Pair<int, int>, int>(DelegateCache.Instance.PairIndex))
 						.ToList();
-					matchingNodes.ForEach(new Action<int>(state.C));
-					new_edge_refinement_to_node.ForEach(new Action<int>(state.c));
+					matchingNodes.ForEach(new Action<int>(state.Deepen));
+					new_edge_refinement_to_node.ForEach(new Action<int>(state.Deepen));
 				}
 				if (edgeRefinements[state.OuterIndex - state.Faces.Count] == 1) {
-					List<int> l24 = new List<int>();
+					List<int> movedNodes = new List<int>();
 					state.LeafIndex = 0;
 					while (state.LeafIndex < state.Faces.Count) {
 						if (state.Depths[state.LeafIndex] > state.Depths[context.Current]) {
 							List<int> edgeRefinementNodes = facesRefined[state.LeafIndex]
-								.Select(new Func<int, int>(state.D))
+								.Select(new Func<int, int>(state.ToElement))
 								.ToList()
-								.Where(new Func<int, bool>(state.d))
+								.Where(new Func<int, bool>(state.WasAssigned))
 								.ToList();
-							l24.AddRange(edgeRefinementNodes);
+							movedNodes.AddRange(edgeRefinementNodes);
 						}
 						state.LeafIndex++;
 					}
 					foreach (int neighbour in faces[coreType]
-						.Where(new Func<List<int>, bool>(DelegateCache.jj.k))
-						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.L))
+						.Where(new Func<List<int>, bool>(DelegateCache.Instance.AnyGroup))
+						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items))
 						.ToList()) {
 						int depth = state.Depths[neighbour];
 						int height = state.Heights[neighbour];
 						int rotation = state.Rotations[neighbour];
-						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.E)).ToList()) {
+						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.ToElement)).ToList()) {
 							if (edgeRefinements[refinedNode - state.Faces.Count] == edgeRefinements[state.OuterIndex - state.Faces.Count]) {
 								numNewRefinedNodesPerNode[refinedNode - state.Faces.Count] = 1;
 								state.Visited[refinedNode] = 1;
@@ -298,30 +298,30 @@ namespace Geometry.Meshing {
 						}
 					}
 					List<int> matchingNodes = state.Depths
-						.Select(new Func<int, int, Pair<int, int>>(DelegateCache.jj.C))
-						.Where(new Func<Pair<int, int>, bool>(context.a))
-						.Select(new Func<Pair<int, int>, int>(DelegateCache.jj.d))
+						.Select(new Func<int, int, Pair<int, int>>(DelegateCache.Instance.ToPair))
+						.Where(new Func<Pair<int, int>, bool>(context.Deeper))
+						.Select(new Func<Pair<int, int>, int>(DelegateCache.Instance.PairIndex))
 						.ToList();
-					matchingNodes.ForEach(new Action<int>(state.e));
-					l24.ForEach(new Action<int>(state.F));
+					matchingNodes.ForEach(new Action<int>(state.Deepen));
+					movedNodes.ForEach(new Action<int>(state.Deepen));
 				} else if (edgeRefinements[state.OuterIndex - state.Faces.Count] == 2) {
-					List<int> l24 = faces[coreType]
-						.Where(new Func<List<int>, bool>(DelegateCache.jj.l))
-						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.M))
+					List<int> movedNodes = faces[coreType]
+						.Where(new Func<List<int>, bool>(DelegateCache.Instance.AnyGroup))
+						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items))
 						.ToList()
-						.Where(new Func<int, bool>(context.A))
+						.Where(new Func<int, bool>(context.InLaterGroup))
 						.ToList();
 					List<int> numberReorder = new List<int>();
-					foreach (int item in l24) {
-						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.f)).ToList();
-						List<int> matching = projected.Where(new Func<int, bool>(state.G)).ToList();
+					foreach (int item in movedNodes) {
+						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.ToElement)).ToList();
+						List<int> matching = projected.Where(new Func<int, bool>(state.WasAssigned)).ToList();
 						numberReorder.AddRange(matching);
 					}
 					foreach (int neighbour in faces[coreType][context.CurrentGroup].ToList()) {
 						int depth = state.Depths[neighbour];
 						int height = state.Heights[neighbour];
 						int rotation = state.Rotations[neighbour];
-						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.g)).ToList()) {
+						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.ToElement)).ToList()) {
 							if (edgeRefinements[refinedNode - state.Faces.Count] == edgeRefinements[state.OuterIndex - state.Faces.Count]) {
 								numNewRefinedNodesPerNode[refinedNode - state.Faces.Count] = 1;
 								state.Visited[refinedNode] = 1;
@@ -331,30 +331,30 @@ namespace Geometry.Meshing {
 							}
 						}
 					}
-					foreach (int item in l24) {
+					foreach (int item in movedNodes) {
 						state.Heights[item]++;
 					}
 					foreach (int item in numberReorder) {
 						state.Heights[item]++;
 					}
 				} else if (edgeRefinements[state.OuterIndex - state.Faces.Count] == 3) {
-					List<int> l24 = faces[coreType]
-						.Where(new Func<List<int>, bool>(DelegateCache.jj.m))
-						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.N))
+					List<int> movedNodes = faces[coreType]
+						.Where(new Func<List<int>, bool>(DelegateCache.Instance.AnyGroup))
+						.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items))
 						.ToList()
-						.Where(new Func<int, bool>(context.a))
+						.Where(new Func<int, bool>(context.InGroupOrLater))
 						.ToList();
 					List<int> numberReorder = new List<int>();
-					foreach (int item in l24) {
-						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.H)).ToList();
-						List<int> matching = projected.Where(new Func<int, bool>(state.h)).ToList();
+					foreach (int item in movedNodes) {
+						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.ToElement)).ToList();
+						List<int> matching = projected.Where(new Func<int, bool>(state.WasAssigned)).ToList();
 						numberReorder.AddRange(matching);
 					}
 					foreach (int neighbour in faces[coreType][context.CurrentGroup].ToList()) {
 						int depth = state.Depths[neighbour];
 						int height = state.Heights[neighbour];
 						int rotation = state.Rotations[neighbour];
-						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.I)).ToList()) {
+						foreach (int refinedNode in facesRefined[neighbour].Select(new Func<int, int>(state.ToElement)).ToList()) {
 							if (edgeRefinements[refinedNode - state.Faces.Count] == edgeRefinements[state.OuterIndex - state.Faces.Count]) {
 								numNewRefinedNodesPerNode[refinedNode - state.Faces.Count] = 1;
 								state.Visited[refinedNode] = 1;
@@ -364,7 +364,7 @@ namespace Geometry.Meshing {
 							}
 						}
 					}
-					foreach (int item in l24) {
+					foreach (int item in movedNodes) {
 						state.Heights[item]++;
 					}
 					foreach (int item in numberReorder) {
@@ -389,8 +389,8 @@ namespace Geometry.Meshing {
 					List<int> depthToBreadthProjectNodeIds = faces[coreType][context.CurrentGroup].ToList();
 					List<int> numberReorder = new List<int>();
 					foreach (int item in depthToBreadthProjectNodeIds) {
-						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.ua)).ToList();
-						List<int> matching = projected.Where(new Func<int, bool>(state.J)).ToList();
+						List<int> projected = facesRefined[item].Select(new Func<int, int>(state.ToElement)).ToList();
+						List<int> matching = projected.Where(new Func<int, bool>(state.WasAssigned)).ToList();
 						numberReorder.AddRange(matching);
 					}
 					numNewRefinedNodesPerNode[state.OuterIndex - state.Faces.Count] = 1;
@@ -398,13 +398,13 @@ namespace Geometry.Meshing {
 					state.Depths[state.OuterIndex] = depth;
 					state.Heights[state.OuterIndex] = height;
 					state.Rotations[state.OuterIndex] = rotation;
-					depthToBreadthProjectNodeIds.ForEach(new Action<int>(state.j));
-					numberReorder.ForEach(new Action<int>(state.K));
+					depthToBreadthProjectNodeIds.ForEach(new Action<int>(state.MoveLater));
+					numberReorder.ForEach(new Action<int>(state.MoveLater));
 				}
 			}
 
-			List<int> refinedVertexIds = refinedSurfaceNodes.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.jj.n)).ToList();
-			List<g4.Point3d> refinedPoints = refinedVertexIds.Select(new Func<int, g4.Point3d>(state.k)).ToList();
+			List<int> refinedVertexIds = refinedSurfaceNodes.SelectMany(new Func<List<int>, IEnumerable<int>>(DelegateCache.Instance.Items)).ToList();
+			List<g4.Point3d> refinedPoints = refinedVertexIds.Select(new Func<int, g4.Point3d>(state.AnchorPoint)).ToList();
 			List<g4.Point3d> allPoints = new List<g4.Point3d>(corePoints);
 			allPoints.AddRange(refinedPoints);
 			// This is the identity order, so the copy below keeps the point order. It moves whole
@@ -446,18 +446,18 @@ namespace Geometry.Meshing {
 			state.OuterIndex = 0;
 			while (state.OuterIndex <= maxDepth) {
 				List<int> depthNodes = state.Depths
-					.Select(new Func<int, int, Pair<int, int>>(DelegateCache.jj.E))
-					.Where(new Func<Pair<int, int>, bool>(state.A))
-					.Select(new Func<Pair<int, int>, int>(DelegateCache.jj.H))
+					.Select(new Func<int, int, Pair<int, int>>(DelegateCache.Instance.ToPair))
+					.Where(new Func<Pair<int, int>, bool>(state.AtCurrentDepth))
+					.Select(new Func<Pair<int, int>, int>(DelegateCache.Instance.PairIndex))
 					.ToList();
-				int depthMaxHeight = depthNodes.Count <= 0 ? 0 : depthNodes.Select(new Func<int, int>(state.L)).Max();
+				int depthMaxHeight = depthNodes.Count <= 0 ? 0 : depthNodes.Select(new Func<int, int>(state.HeightOf)).Max();
 				state.InnerIndex = 0;
 				while (state.InnerIndex <= depthMaxHeight) {
-					List<int> heightNodes = depthNodes.Where(new Func<int, bool>(state.l)).ToList();
-					int maxRotation = heightNodes.Count <= 0 ? 0 : heightNodes.Select(new Func<int, int>(state.M)).Max();
+					List<int> heightNodes = depthNodes.Where(new Func<int, bool>(state.AtCurrentHeight)).ToList();
+					int maxRotation = heightNodes.Count <= 0 ? 0 : heightNodes.Select(new Func<int, int>(state.RotationOf)).Max();
 					state.LeafIndex = 0;
 					while (state.LeafIndex <= maxRotation) {
-						List<int> rotationNodes = heightNodes.Where(new Func<int, bool>(state.m)).ToList();
+						List<int> rotationNodes = heightNodes.Where(new Func<int, bool>(state.AtCurrentRotation)).ToList();
 						buckets[state.OuterIndex][state.InnerIndex].AddRange(rotationNodes);
 						state.LeafIndex++;
 					}
@@ -466,7 +466,7 @@ namespace Geometry.Meshing {
 				state.OuterIndex++;
 			}
 			// Reordering and reversing below act on groups, not on buckets.
-			List<List<List<int>>> groups = buckets.Select(new Func<List<List<int>>, List<List<int>>>(DelegateCache.jj.B)).ToList();
+			List<List<List<int>>> groups = buckets.Select(new Func<List<List<int>>, List<List<int>>>(DelegateCache.Instance.CopyGroups)).ToList();
 
 			if (sortByQuality) {
 				List<double> groupScores = new List<double>();
@@ -479,7 +479,7 @@ namespace Geometry.Meshing {
 					groupScores = new List<double>();
 					// Scores are taken only over the groups counted by this filter. The indexes
 					// are assumed to be the leading positions of the depth row.
-					int groupCount = groups[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.jj.o));
+					int groupCount = groups[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.Instance.NotEmpty));
 					state.InnerIndex = 0;
 					while (state.InnerIndex < groupCount) {
 						scoreSum = 0d;
@@ -488,9 +488,9 @@ namespace Geometry.Meshing {
 						while (state.LeafIndex < groups[state.OuterIndex][state.InnerIndex].Count) {
 							int nodeIndex = groups[state.OuterIndex][state.InnerIndex][state.LeafIndex];
 							double average = node_projections[nodeIndex]
-								.Select(new Func<int, List<int>>(state.N))
+								.Select(new Func<int, List<int>>(state.UniqueFace))
 								.ToList()
-								.SelectMany(new Func<List<int>, IEnumerable<double>>(state.A))
+								.SelectMany(new Func<List<int>, IEnumerable<double>>(state.Scores))
 								.Average();
 							scoreSum += average;
 							state.LeafIndex++;
@@ -504,9 +504,9 @@ namespace Geometry.Meshing {
 					// The order lists group positions from lowest to highest mean score. The ranks
 					// loop inverts it, so ranks[d][g] is the sorted slot of group g.
 					List<int> order = groupScores
-						.Select(new Func<double, int, Pair<double, int>>(DelegateCache.jj.B))
-						.OrderBy(new Func<Pair<double, int>, double>(DelegateCache.jj.A))
-						.Select(new Func<Pair<double, int>, int>(DelegateCache.jj.a))
+						.Select(new Func<double, int, Pair<double, int>>(DelegateCache.Instance.ToPair))
+						.OrderBy(new Func<Pair<double, int>, double>(DelegateCache.Instance.PairValue))
+						.Select(new Func<Pair<double, int>, int>(DelegateCache.Instance.PairIndex))
 						.ToList();
 					orders.Add(order);
 					state.OuterIndex++;
@@ -517,7 +517,7 @@ namespace Geometry.Meshing {
 				}
 				state.OuterIndex = 0;
 				while (state.OuterIndex < groups.Count) {
-					int count = groups[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.jj.P));
+					int count = groups[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.Instance.NotEmpty));
 					state.InnerIndex = 0;
 					while (state.InnerIndex < count) {
 						ranks[state.OuterIndex][orders[state.OuterIndex][state.InnerIndex]] = state.InnerIndex;
@@ -527,10 +527,10 @@ namespace Geometry.Meshing {
 				}
 				// The copy is made before the groups are overwritten. Writing in place would read
 				// groups that were already moved.
-				List<List<List<int>>> groupsCopy = groups.Select(new Func<List<List<int>>, List<List<int>>>(DelegateCache.jj.b)).ToList();
+				List<List<List<int>>> groupsCopy = groups.Select(new Func<List<List<int>>, List<List<int>>>(DelegateCache.Instance.CopyGroups)).ToList();
 				state.OuterIndex = 0;
 				while (state.OuterIndex < groupsCopy.Count) {
-					int count = groupsCopy[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.jj.Q));
+					int count = groupsCopy[state.OuterIndex].Count(new Func<List<int>, bool>(DelegateCache.Instance.NotEmpty));
 					state.InnerIndex = 0;
 					while (state.InnerIndex < count) {
 						int target = ranks[state.OuterIndex][state.InnerIndex];
@@ -582,7 +582,7 @@ namespace Geometry.Meshing {
 			attributes.Materials = state.Rotations;
 			topology.SelectionBuffer = edgeRefinementCoreElementIndex;
 			topology.TriangleBuffer = facesRefined;
-			return new global::System.ValueTuple<MeshModel.MeshAttributes, MeshModel.MeshTopology>(attributes, topology);
+			return (attributes, topology);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace Geometry.Meshing
         /// </summary>
         public static MeshModel.MeshTopology Refine(MeshModel.MeshAttributes attributes, MeshModel.MeshTopology topology, int level, bool option, double minDiameter, double? maxDiameter, List<double> fillFactors, List<double> weights, List<double> valuesA, List<double> valuesB, List<double> valuesC, List<double> valuesD, int orderMode, int offsetMode, double angleLimit)
         {
-            ti scope = new ti();
+            StrutScope scope = new StrutScope();
             List<int> selectionBuffer = topology.SelectionBuffer;
             // These flags and weights are fixed, so only the offsetMode branch and orderMode
             // change the geometry. With useCosineScaling false the cosines list is computed but
@@ -29,9 +29,9 @@ namespace Geometry.Meshing
             double offsetWeight = 0.65;
             double startWeight = 0.5;
             double endWeight = 0.5;
-            // scope.kn is a field on the ti instance because scope.A is handed out as a delegate
+            // scope.Index is a field on the StrutScope instance because scope.Advance is handed out as a delegate
             // further down. The loop counter is reset to 0 before every loop that reuses it.
-            scope.kn = 0;
+            scope.Index = 0;
             int i = 0;
             int cursor = 0;
             List<List<List<int>>> groups = attributes.MaterialGroupRefs;
@@ -48,29 +48,29 @@ namespace Geometry.Meshing
             // list follows this order, and chain detection needs consecutive struts to share
             // endpoints in it.
             List<int> order = new List<int>();
-            scope.kn = 0;
-            while (scope.kn < groups.Count)
+            scope.Index = 0;
+            while (scope.Index < groups.Count)
             {
                 i = 0;
-                while (i < groups[scope.kn].Count)
+                while (i < groups[scope.Index].Count)
                 {
                     cursor = 0;
-                    while (cursor < groups[scope.kn][i].Count)
+                    while (cursor < groups[scope.Index][i].Count)
                     {
-                        order.Add(groups[scope.kn][i][cursor]);
+                        order.Add(groups[scope.Index][i][cursor]);
                         cursor++;
                     }
                     i++;
                 }
-                scope.kn++;
+                scope.Index++;
             }
 
             List<int> rotations = new List<int>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                rotations.Add(tags[order[scope.kn]]);
-                scope.kn++;
+                rotations.Add(tags[order[scope.Index]]);
+                scope.Index++;
             }
 
             // Row r gives, for slot i, which raw corner of a cell with rotation tag r goes into
@@ -82,11 +82,11 @@ namespace Geometry.Meshing
             List<int> cornerIds = new List<int>(new int[targetPoints.Count]);
             List<g4.Point3d> corners = new List<g4.Point3d>(new g4.Point3d[targetPoints.Count]);
             int stride = 8;
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                int element = order[scope.kn];
-                int[] permutation = permutations[rotations[scope.kn]];
+                int element = order[scope.Index];
+                int[] permutation = permutations[rotations[scope.Index]];
                 i = 0;
                 while (i < stride)
                 {
@@ -98,7 +98,7 @@ namespace Geometry.Meshing
                     cornerIds[target] = selection[source];
                     i++;
                 }
-                scope.kn++;
+                scope.Index++;
             }
 
             List<MeshModel.Segment> axes = new List<MeshModel.Segment>();
@@ -106,10 +106,10 @@ namespace Geometry.Meshing
             // cell gets no axis.
             int axisCount = corners.Count / stride;
             List<List<int>> axisIds = new List<List<int>>();
-            scope.kn = 0;
-            while (scope.kn < axisCount)
+            scope.Index = 0;
+            while (scope.Index < axisCount)
             {
-                int first = scope.kn * stride;
+                int first = scope.Index * stride;
                 g4.Point3d start = corners[first];
                 // The strut runs along the cell diagonal from slot 0 to slot 6. The ids of those
                 // two corners are later used to find neighbours that share an end.
@@ -119,22 +119,22 @@ namespace Geometry.Meshing
                 ids.Add(cornerIds[first]);
                 ids.Add(cornerIds[first + 6]);
                 axisIds.Add(ids);
-                scope.kn++;
+                scope.Index++;
             }
 
             List<MeshModel.Segment> orderedAxes = new List<MeshModel.Segment>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedAxes.Add(axes[order[scope.kn]]);
-                scope.kn++;
+                orderedAxes.Add(axes[order[scope.Index]]);
+                scope.Index++;
             }
             List<List<int>> orderedAxisIds = new List<List<int>>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedAxisIds.Add(axisIds[order[scope.kn]]);
-                scope.kn++;
+                orderedAxisIds.Add(axisIds[order[scope.Index]]);
+                scope.Index++;
             }
 
             // Two consecutive struts join into one chain only when one's end lies within 0.1 of
@@ -143,10 +143,10 @@ namespace Geometry.Meshing
             double joinTolerance = 0.1;
             List<MeshModel.Polyline> chains = new List<MeshModel.Polyline>();
             List<g4.Point3d> chainPoints = new List<g4.Point3d>();
-            scope.kn = 0;
-            while (scope.kn < orderedAxes.Count)
+            scope.Index = 0;
+            while (scope.Index < orderedAxes.Count)
             {
-                MeshModel.Segment link = orderedAxes[scope.kn];
+                MeshModel.Segment link = orderedAxes[scope.Index];
                 if (chainPoints.Count == 0)
                 {
                     chainPoints.Add(link.Start);
@@ -167,7 +167,7 @@ namespace Geometry.Meshing
                         chainPoints = new List<g4.Point3d>() { link.Start, link.End };
                     }
                 }
-                scope.kn++;
+                scope.Index++;
             }
             if (chainPoints.Count > 0)
             {
@@ -178,14 +178,14 @@ namespace Geometry.Meshing
             List<double> diameters = new List<double>();
             List<double> densities = new List<double>();
             MeshModel.Segment segment;
-            scope.kn = 0;
+            scope.Index = 0;
             // Primary cells, indices below primaryCount, are treated as solids. Volume is the sum
             // of six tetrahedra over slots 0–6, so slot 7 is never read. Diameter comes from a
             // cylinder along the axis holding fillFactor times the volume. For example, volume 8,
             // fill 0.2 and axis length 2 give d = 2·sqrt(1.6/(π·2)) ≈ 1.01.
-            while (scope.kn < primaryCount)
+            while (scope.Index < primaryCount)
             {
-                int first = scope.kn * stride;
+                int first = scope.Index * stride;
                 g4.Point3d p0 = corners[first];
                 g4.Point3d p1 = corners[first + 1];
                 g4.Point3d p2 = corners[first + 2];
@@ -203,12 +203,12 @@ namespace Geometry.Meshing
                 double volume = 0d;
                 foreach (g4.Point3d[] tet in tetrahedra)
                 {
-                    double tetVolume = A(tet[0], tet[1], tet[2], tet[3]);
+                    double tetVolume = TetrahedronVolume(tet[0], tet[1], tet[2], tet[3]);
                     volume += tetVolume;
                 }
                 volumes.Add(volume);
-                double fillVolume = fillFactors[scope.kn] * volume;
-                segment = axes[scope.kn];
+                double fillVolume = fillFactors[scope.Index] * volume;
+                segment = axes[scope.Index];
                 // A zero-length axis divides by zero here and yields infinity or NaN. NaN is not
                 // caught by the clamps below, because comparisons with NaN are false.
                 double diameter = 2d * Math.Sqrt(fillVolume / (Math.PI * segment.Length));
@@ -224,21 +224,21 @@ namespace Geometry.Meshing
                 }
                 diameters.Add(diameter);
                 double section = Math.PI * Math.Pow(diameter / 2d, 2d);
-                segment = axes[scope.kn];
+                segment = axes[scope.Index];
                 // Density is the cylinder volume divided by the cell volume. It equals fillFactor
                 // when no clamp applied.
                 double density = section * segment.Length / volume;
                 densities.Add(density);
-                scope.kn++;
+                scope.Index++;
             }
-            scope.kn = primaryCount;
+            scope.Index = primaryCount;
             // Cells from primaryCount up to tertiaryCount are treated as flat. Their 8 slots
             // collapse to at least 4 distinct points forming a quad, and the "volume" stored is
             // that quad's area from two triangles. Fewer than 4 distinct points throws on the
             // distinct index.
-            while (scope.kn < tertiaryCount)
+            while (scope.Index < tertiaryCount)
             {
-                int first = scope.kn * stride;
+                int first = scope.Index * stride;
                 g4.Point3d[] cell = new g4.Point3d[8];
                 i = 0;
                 while (i < 8)
@@ -247,18 +247,18 @@ namespace Geometry.Meshing
                     i++;
                 }
                 List<g4.Point3d> distinct = cell.Distinct<g4.Point3d>().ToList<g4.Point3d>();
-                double areaA = A(distinct[0], distinct[1], distinct[2]);
-                double areaB = A(distinct[0], distinct[2], distinct[3]);
+                double areaA = TriangleArea(distinct[0], distinct[1], distinct[2]);
+                double areaB = TriangleArea(distinct[0], distinct[2], distinct[3]);
                 double area = areaA + areaB;
                 volumes.Add(area);
                 // Fill for these cells is looked up indirectly. selectionBuffer maps a flat cell's
                 // position, counted from primaryCount, to an index into fillFactors.
-                double fill = fillFactors[selectionBuffer[scope.kn - primaryCount]];
+                double fill = fillFactors[selectionBuffer[scope.Index - primaryCount]];
                 // Thickness scales with sqrt(fill)·area, and the constant is the same shapeFactor
                 // defined below. Density inverts the relation, so without clamping it returns fill
                 // exactly: (d·L/(k·area))² = fill.
                 double thickness = 2d * Math.Sqrt(2d) / Math.Sqrt(Math.Sqrt(3d) * Math.PI) * Math.Sqrt(fill) * area;
-                segment = axes[scope.kn];
+                segment = axes[scope.Index];
                 double diameter = thickness / segment.Length;
                 if (diameter < minDiameter)
                 {
@@ -270,18 +270,18 @@ namespace Geometry.Meshing
                 }
                 diameters.Add(diameter);
                 double shapeFactor = 2d * Math.Sqrt(2d) / Math.Sqrt(Math.Sqrt(3d) * Math.PI);
-                segment = axes[scope.kn];
+                segment = axes[scope.Index];
                 double density = Math.Pow(diameter * segment.Length / (shapeFactor * area), 2d);
                 densities.Add(density);
-                scope.kn++;
+                scope.Index++;
             }
 
             List<double> orderedDiameters = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedDiameters.Add(diameters[order[scope.kn]]);
-                scope.kn++;
+                orderedDiameters.Add(diameters[order[scope.Index]]);
+                scope.Index++;
             }
 
             // Per strut, [0] is the start offset and [1] the end offset, both 4 minus a diameter.
@@ -289,13 +289,13 @@ namespace Geometry.Meshing
             // diameters 1 and 1.5 give 4 − 1.25 = 2.75 at their shared joint.
             cursor = 0;
             double[,] offsets = new double[orderedAxes.Count, 2];
-            scope.kn = 0;
-            while (scope.kn < chains.Count)
+            scope.Index = 0;
+            while (scope.Index < chains.Count)
             {
                 // Chains and orderedAxes share one cursor, so the chains must partition
                 // orderedAxes in sequence. The else branch assumes at least 2 segments: it reads
                 // cursor+1 for the first joint and writes a final end for the last strut.
-                int segmentCount = chains[scope.kn].Count - 1;
+                int segmentCount = chains[scope.Index].Count - 1;
                 if (segmentCount == 1)
                 {
                     offsets[cursor, 0] = 4d - orderedDiameters[cursor];
@@ -319,17 +319,17 @@ namespace Geometry.Meshing
                     offsets[cursor, 1] = 4d - orderedDiameters[cursor];
                     cursor++;
                 }
-                scope.kn++;
+                scope.Index++;
             }
 
             // orderedRotations holds the same values as the earlier rotations list, both being
             // tags in element order.
             List<int> orderedRotations = new List<int>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedRotations.Add(tags[order[scope.kn]]);
-                scope.kn++;
+                orderedRotations.Add(tags[order[scope.Index]]);
+                scope.Index++;
             }
 
             // Mode 4 moves each strut's start and end along a direction built from the struts
@@ -347,29 +347,29 @@ namespace Geometry.Meshing
                 // neighbour's unit direction so that the sum cancels for a symmetric star of 8.
                 List<double> signsU = new List<double>() { -1d, 1d, -1d, 1d, -1d, 1d, -1d, 1d };
                 List<double> signsV = new List<double>() { -1d, 1d, 1d, -1d, 1d, -1d, -1d, 1d };
-                scope.kn = 0;
-                while (scope.kn < orderedAxes.Count)
+                scope.Index = 0;
+                while (scope.Index < orderedAxes.Count)
                 {
                     // The matcher carries this strut's two endpoint ids. Its selectors pair each
                     // other strut's index with the slot where that id matched, and the Where
                     // filters keep only real matches.
-                    b matcher = new b();
-                    if (orderedRotations[scope.kn] == 0) { startSignU = 1d; endSignU = -1d; startSignV = 1d; endSignV = -1d; }
-                    else if (orderedRotations[scope.kn] == 1) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
-                    else if (orderedRotations[scope.kn] == 2) { startSignU = 1d; endSignU = -1d; startSignV = -1d; endSignV = 1d; }
-                    else if (orderedRotations[scope.kn] == 3) { startSignU = -1d; endSignU = 1d; startSignV = 1d; endSignV = -1d; }
-                    else if (orderedRotations[scope.kn] == 4) { startSignU = 1d; endSignU = -1d; startSignV = -1d; endSignV = 1d; }
-                    else if (orderedRotations[scope.kn] == 5) { startSignU = -1d; endSignU = 1d; startSignV = 1d; endSignV = -1d; }
-                    else if (orderedRotations[scope.kn] == 6) { startSignU = 1d; endSignU = -1d; startSignV = 1d; endSignV = -1d; }
-                    else if (orderedRotations[scope.kn] == 7) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
-                    matcher.kO = orderedAxisIds[scope.kn][0];
-                    matcher.ko = orderedAxisIds[scope.kn][1];
-                    List<App.Offsetting.r<int, int>> startMatches = orderedAxisIds.Select<List<int>, App.Offsetting.r<int, int>>(new Func<List<int>, int, App.Offsetting.r<int, int>>(matcher.A)).Where(DelegateCache.kg ??= DelegateCache.jj.A).ToList();
-                    List<int> startNeighbours = startMatches.Select(DelegateCache.kH ??= DelegateCache.jj.a).ToList();
-                    List<int> startCorners = startMatches.Select(DelegateCache.kh ??= DelegateCache.jj.B).ToList();
-                    List<App.Offsetting.r<int, int>> endMatches = orderedAxisIds.Select<List<int>, App.Offsetting.r<int, int>>(new Func<List<int>, int, App.Offsetting.r<int, int>>(matcher.a)).Where(DelegateCache.kI ??= DelegateCache.jj.b).ToList();
-                    List<int> endNeighbours = endMatches.Select(DelegateCache.ki ??= DelegateCache.jj.C).ToList();
-                    List<int> endCorners = endMatches.Select(DelegateCache.kJ ??= DelegateCache.jj.c).ToList();
+                    EndMatcher matcher = new EndMatcher();
+                    if (orderedRotations[scope.Index] == 0) { startSignU = 1d; endSignU = -1d; startSignV = 1d; endSignV = -1d; }
+                    else if (orderedRotations[scope.Index] == 1) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
+                    else if (orderedRotations[scope.Index] == 2) { startSignU = 1d; endSignU = -1d; startSignV = -1d; endSignV = 1d; }
+                    else if (orderedRotations[scope.Index] == 3) { startSignU = -1d; endSignU = 1d; startSignV = 1d; endSignV = -1d; }
+                    else if (orderedRotations[scope.Index] == 4) { startSignU = 1d; endSignU = -1d; startSignV = -1d; endSignV = 1d; }
+                    else if (orderedRotations[scope.Index] == 5) { startSignU = -1d; endSignU = 1d; startSignV = 1d; endSignV = -1d; }
+                    else if (orderedRotations[scope.Index] == 6) { startSignU = 1d; endSignU = -1d; startSignV = 1d; endSignV = -1d; }
+                    else if (orderedRotations[scope.Index] == 7) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
+                    matcher.StartId = orderedAxisIds[scope.Index][0];
+                    matcher.EndId = orderedAxisIds[scope.Index][1];
+                    List<App.Offsetting.SlotMatch<int, int>> startMatches = orderedAxisIds.Select<List<int>, App.Offsetting.SlotMatch<int, int>>(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchStart)).Where(DelegateCache.StartMatched ??= DelegateCache.Instance.Matched).ToList();
+                    List<int> startNeighbours = startMatches.Select(DelegateCache.StartStrut ??= DelegateCache.Instance.StrutIndex).ToList();
+                    List<int> startCorners = startMatches.Select(DelegateCache.StartSlot ??= DelegateCache.Instance.MatchSlot).ToList();
+                    List<App.Offsetting.SlotMatch<int, int>> endMatches = orderedAxisIds.Select<List<int>, App.Offsetting.SlotMatch<int, int>>(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchEnd)).Where(DelegateCache.EndMatched ??= DelegateCache.Instance.Matched).ToList();
+                    List<int> endNeighbours = endMatches.Select(DelegateCache.EndStrut ??= DelegateCache.Instance.StrutIndex).ToList();
+                    List<int> endCorners = endMatches.Select(DelegateCache.EndSlot ??= DelegateCache.Instance.MatchSlot).ToList();
                     List<int> startElements = new List<int>();
                     List<int> startPrimary = new List<int>();
                     List<int> startSecondary = new List<int>();
@@ -450,7 +450,7 @@ namespace Geometry.Meshing
                         if (startPrimary.Count != 0)
                         {
                             i = startPrimary[0];
-                            List<int> cornerSlots = startCorners.Select(DelegateCache.kj ??= DelegateCache.jj.C).ToList();
+                            List<int> cornerSlots = startCorners.Select(DelegateCache.StartCornerSlot ??= DelegateCache.Instance.SameSlot).ToList();
                             // cornerSlots values are used as indices into {4, 2}, so they must be
                             // 0 or 1.
                             List<int> cornerOffsets = new List<int>() { 4, 2 };
@@ -472,7 +472,7 @@ namespace Geometry.Meshing
                             int planeB = sideFacesB[orderedRotations[startNeighbours[i]]][1];
                             int planeC = sideFacesB[orderedRotations[startNeighbours[i]]][2];
                             forwardPoints.Add(corners[baseIndex + cornerOffsets[cornerSlots[i]]]);
-                            g4.Point3d mirroredPoint = a(corners[baseIndex + cornerOffsets[cornerSlots[i]]], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            g4.Point3d mirroredPoint = Mirror(corners[baseIndex + cornerOffsets[cornerSlots[i]]], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             mirroredPoints.Add(mirroredPoint);
                             List<g4.Point3d> face = new List<g4.Point3d>();
                             face.Add(corners[baseIndex + sideFacesA[orderedRotations[startNeighbours[i]]][0]]);
@@ -480,11 +480,11 @@ namespace Geometry.Meshing
                             face.Add(corners[baseIndex + sideFacesA[orderedRotations[startNeighbours[i]]][2]]);
                             sidePlanes.Add(face);
                             face = new List<g4.Point3d>();
-                            g4.Point3d reflected = a(sidePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            g4.Point3d reflected = Mirror(sidePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(sidePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(sidePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(sidePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(sidePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
                             mirroredSidePlanes.Add(face);
                             face = new List<g4.Point3d>();
@@ -493,11 +493,11 @@ namespace Geometry.Meshing
                             face.Add(corners[baseIndex + lowerFaces[orderedRotations[startNeighbours[i]]][2]]);
                             basePlanes.Add(face);
                             face = new List<g4.Point3d>();
-                            reflected = a(basePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(basePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(basePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
                             mirroredBasePlanes.Add(face);
                             if ((forwardRotations[0] % 2) == 0) { mirroredRotations.Add(forwardRotations[0] + 1); } else { mirroredRotations.Add(forwardRotations[0] - 1); }
@@ -505,9 +505,9 @@ namespace Geometry.Meshing
                             // The tag decides which end of the rebuilt strut is the shared anchor.
                             // Tags 1, 2, 5 and 6 start at the anchor, matching the direction
                             // convention of the real struts so signs add correctly.
-                            if ((forwardRotations[0] == 1) || (forwardRotations[0] == 2) || (forwardRotations[0] == 5) || (forwardRotations[0] == 6)) { link.Start = anchorPoints[matcher.kO]; link.End = forwardPoints[0]; } else { link.Start = forwardPoints[0]; link.End = anchorPoints[matcher.kO]; }
+                            if ((forwardRotations[0] == 1) || (forwardRotations[0] == 2) || (forwardRotations[0] == 5) || (forwardRotations[0] == 6)) { link.Start = anchorPoints[matcher.StartId]; link.End = forwardPoints[0]; } else { link.Start = forwardPoints[0]; link.End = anchorPoints[matcher.StartId]; }
                             forward.Add(link);
-                            if ((mirroredRotations[0] == 1) || (mirroredRotations[0] == 2) || (mirroredRotations[0] == 5) || (mirroredRotations[0] == 6)) { link.Start = anchorPoints[matcher.kO]; link.End = mirroredPoints[0]; } else { link.Start = mirroredPoints[0]; link.End = anchorPoints[matcher.kO]; }
+                            if ((mirroredRotations[0] == 1) || (mirroredRotations[0] == 2) || (mirroredRotations[0] == 5) || (mirroredRotations[0] == 6)) { link.Start = anchorPoints[matcher.StartId]; link.End = mirroredPoints[0]; } else { link.Start = mirroredPoints[0]; link.End = anchorPoints[matcher.StartId]; }
                             mirrored.Add(link);
                             // The first doubling gives 2 struts. previousPlanes holds each strut's
                             // next mirror plane, so planes and points must stay index-aligned with
@@ -540,7 +540,7 @@ namespace Geometry.Meshing
                             {
                                 forwardRotations.Add(previousRotations[i]);
                                 forwardPoints.Add(previousPoints[i]);
-                                g4.Point3d reflectedPoint = a(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedPoint = Mirror(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 mirroredPoints.Add(reflectedPoint);
                                 List<g4.Point3d> side = new List<g4.Point3d>();
                                 side.Add(previousBasePlanes[i][0]);
@@ -548,18 +548,18 @@ namespace Geometry.Meshing
                                 side.Add(previousBasePlanes[i][2]);
                                 sidePlanes.Add(side);
                                 side = new List<g4.Point3d>();
-                                g4.Point3d reflectedCorner = a(previousBasePlanes[i][0], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedCorner = Mirror(previousBasePlanes[i][0], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
-                                reflectedCorner = a(previousBasePlanes[i][1], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                reflectedCorner = Mirror(previousBasePlanes[i][1], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
-                                reflectedCorner = a(previousBasePlanes[i][2], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                reflectedCorner = Mirror(previousBasePlanes[i][2], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
                                 mirroredSidePlanes.Add(side);
                                 if ((forwardRotations[i] == 0) || (forwardRotations[i] == 1) || (forwardRotations[i] == 4) || (forwardRotations[i] == 5)) { mirroredRotations.Add(forwardRotations[i] + 2); } else { mirroredRotations.Add(forwardRotations[i] - 2); }
                                 MeshModel.Segment step = default(MeshModel.Segment);
-                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.kO]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.kO]; }
+                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.StartId]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.StartId]; }
                                 forward.Add(step);
-                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.kO]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.kO]; }
+                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.StartId]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.StartId]; }
                                 mirrored.Add(step);
                                 i++;
                             }
@@ -587,13 +587,13 @@ namespace Geometry.Meshing
                             {
                                 forwardRotations.Add(previousRotations[i]);
                                 forwardPoints.Add(previousPoints[i]);
-                                g4.Point3d reflectedPoint = a(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedPoint = Mirror(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 mirroredPoints.Add(reflectedPoint);
                                 if ((forwardRotations[i] == 0) || (forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 3)) { mirroredRotations.Add(forwardRotations[i] + 4); } else { mirroredRotations.Add(forwardRotations[i] - 4); }
                                 MeshModel.Segment step = default(MeshModel.Segment);
-                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.kO]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.kO]; }
+                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.StartId]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.StartId]; }
                                 forward.Add(step);
-                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.kO]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.kO]; }
+                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.StartId]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.StartId]; }
                                 mirrored.Add(step);
                                 i++;
                             }
@@ -710,12 +710,12 @@ namespace Geometry.Meshing
                         // The shift is the offset divided by the neighbour count. With 8
                         // neighbours and an offset of 2.75 the end moves 0.34 along the combined
                         // U/V direction.
-                        shifted.Start = orderedAxes[scope.kn].Start + ((startSignU * sumU) + (startSignV * sumV)) * offsets[scope.kn, 0] / (double)startElements.Count;
+                        shifted.Start = orderedAxes[scope.Index].Start + ((startSignU * sumU) + (startSignV * sumV)) * offsets[scope.Index, 0] / (double)startElements.Count;
                     }
                     else
                     {
                         // Ends whose fan could not be completed to 8 stay where they are.
-                        shifted.Start = orderedAxes[scope.kn].Start;
+                        shifted.Start = orderedAxes[scope.Index].Start;
                     }
 
                     if (endElements.Count == 8)
@@ -744,7 +744,7 @@ namespace Geometry.Meshing
                         if (endPrimary.Count != 0)
                         {
                             i = endPrimary[0];
-                            List<int> cornerSlots = endCorners.Select(DelegateCache.kK ??= DelegateCache.jj.c).ToList();
+                            List<int> cornerSlots = endCorners.Select(DelegateCache.EndCornerSlot ??= DelegateCache.Instance.SameSlot).ToList();
                             List<int> cornerOffsets = new List<int>() { 4, 2 };
                             List<MeshModel.Segment> forward = new List<MeshModel.Segment>();
                             List<MeshModel.Segment> mirrored = new List<MeshModel.Segment>();
@@ -764,7 +764,7 @@ namespace Geometry.Meshing
                             int planeB = sideFacesB[orderedRotations[endNeighbours[i]]][1];
                             int planeC = sideFacesB[orderedRotations[endNeighbours[i]]][2];
                             forwardPoints.Add(corners[baseIndex + cornerOffsets[cornerSlots[i]]]);
-                            g4.Point3d mirroredPoint = a(corners[baseIndex + cornerOffsets[cornerSlots[i]]], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            g4.Point3d mirroredPoint = Mirror(corners[baseIndex + cornerOffsets[cornerSlots[i]]], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             mirroredPoints.Add(mirroredPoint);
                             List<g4.Point3d> face = new List<g4.Point3d>();
                             face.Add(corners[baseIndex + sideFacesA[orderedRotations[endNeighbours[i]]][0]]);
@@ -772,11 +772,11 @@ namespace Geometry.Meshing
                             face.Add(corners[baseIndex + sideFacesA[orderedRotations[endNeighbours[i]]][2]]);
                             sidePlanes.Add(face);
                             face = new List<g4.Point3d>();
-                            g4.Point3d reflected = a(sidePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            g4.Point3d reflected = Mirror(sidePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(sidePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(sidePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(sidePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(sidePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
                             mirroredSidePlanes.Add(face);
                             face = new List<g4.Point3d>();
@@ -785,18 +785,18 @@ namespace Geometry.Meshing
                             face.Add(corners[baseIndex + lowerFaces[orderedRotations[endNeighbours[i]]][2]]);
                             basePlanes.Add(face);
                             face = new List<g4.Point3d>();
-                            reflected = a(basePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][0], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(basePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][1], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
-                            reflected = a(basePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
+                            reflected = Mirror(basePlanes[0][2], corners[baseIndex + planeA], corners[baseIndex + planeB], corners[baseIndex + planeC]);
                             face.Add(reflected);
                             mirroredBasePlanes.Add(face);
                             if ((forwardRotations[0] % 2) == 0) { mirroredRotations.Add(forwardRotations[0] + 1); } else { mirroredRotations.Add(forwardRotations[0] - 1); }
                             MeshModel.Segment link = default(MeshModel.Segment);
-                            if ((forwardRotations[0] == 1) || (forwardRotations[0] == 2) || (forwardRotations[0] == 5) || (forwardRotations[0] == 6)) { link.Start = anchorPoints[matcher.ko]; link.End = forwardPoints[0]; } else { link.Start = forwardPoints[0]; link.End = anchorPoints[matcher.ko]; }
+                            if ((forwardRotations[0] == 1) || (forwardRotations[0] == 2) || (forwardRotations[0] == 5) || (forwardRotations[0] == 6)) { link.Start = anchorPoints[matcher.EndId]; link.End = forwardPoints[0]; } else { link.Start = forwardPoints[0]; link.End = anchorPoints[matcher.EndId]; }
                             forward.Add(link);
-                            if ((mirroredRotations[0] == 1) || (mirroredRotations[0] == 2) || (mirroredRotations[0] == 5) || (mirroredRotations[0] == 6)) { link.Start = anchorPoints[matcher.ko]; link.End = mirroredPoints[0]; } else { link.Start = mirroredPoints[0]; link.End = anchorPoints[matcher.ko]; }
+                            if ((mirroredRotations[0] == 1) || (mirroredRotations[0] == 2) || (mirroredRotations[0] == 5) || (mirroredRotations[0] == 6)) { link.Start = anchorPoints[matcher.EndId]; link.End = mirroredPoints[0]; } else { link.Start = mirroredPoints[0]; link.End = anchorPoints[matcher.EndId]; }
                             mirrored.Add(link);
                             fan = new List<MeshModel.Segment>(forward);
                             fan.AddRange(mirrored);
@@ -826,7 +826,7 @@ namespace Geometry.Meshing
                             {
                                 forwardRotations.Add(previousRotations[i]);
                                 forwardPoints.Add(previousPoints[i]);
-                                g4.Point3d reflectedPoint = a(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedPoint = Mirror(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 mirroredPoints.Add(reflectedPoint);
                                 List<g4.Point3d> side = new List<g4.Point3d>();
                                 side.Add(previousBasePlanes[i][0]);
@@ -834,18 +834,18 @@ namespace Geometry.Meshing
                                 side.Add(previousBasePlanes[i][2]);
                                 sidePlanes.Add(side);
                                 side = new List<g4.Point3d>();
-                                g4.Point3d reflectedCorner = a(previousBasePlanes[i][0], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedCorner = Mirror(previousBasePlanes[i][0], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
-                                reflectedCorner = a(previousBasePlanes[i][1], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                reflectedCorner = Mirror(previousBasePlanes[i][1], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
-                                reflectedCorner = a(previousBasePlanes[i][2], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                reflectedCorner = Mirror(previousBasePlanes[i][2], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 side.Add(reflectedCorner);
                                 mirroredSidePlanes.Add(side);
                                 if ((forwardRotations[i] == 0) || (forwardRotations[i] == 1) || (forwardRotations[i] == 4) || (forwardRotations[i] == 5)) { mirroredRotations.Add(forwardRotations[i] + 2); } else { mirroredRotations.Add(forwardRotations[i] - 2); }
                                 MeshModel.Segment step = default(MeshModel.Segment);
-                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.ko]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.ko]; }
+                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.EndId]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.EndId]; }
                                 forward.Add(step);
-                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.ko]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.ko]; }
+                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.EndId]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.EndId]; }
                                 mirrored.Add(step);
                                 i++;
                             }
@@ -871,13 +871,13 @@ namespace Geometry.Meshing
                             {
                                 forwardRotations.Add(previousRotations[i]);
                                 forwardPoints.Add(previousPoints[i]);
-                                g4.Point3d reflectedPoint = a(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
+                                g4.Point3d reflectedPoint = Mirror(previousPoints[i], previousPlanes[i][0], previousPlanes[i][1], previousPlanes[i][2]);
                                 mirroredPoints.Add(reflectedPoint);
                                 if ((forwardRotations[i] == 0) || (forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 3)) { mirroredRotations.Add(forwardRotations[i] + 4); } else { mirroredRotations.Add(forwardRotations[i] - 4); }
                                 MeshModel.Segment step = default(MeshModel.Segment);
-                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.ko]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.ko]; }
+                                if ((forwardRotations[i] == 1) || (forwardRotations[i] == 2) || (forwardRotations[i] == 5) || (forwardRotations[i] == 6)) { step.Start = anchorPoints[matcher.EndId]; step.End = forwardPoints[i]; } else { step.Start = forwardPoints[i]; step.End = anchorPoints[matcher.EndId]; }
                                 forward.Add(step);
-                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.ko]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.ko]; }
+                                if ((mirroredRotations[i] == 1) || (mirroredRotations[i] == 2) || (mirroredRotations[i] == 5) || (mirroredRotations[i] == 6)) { step.Start = anchorPoints[matcher.EndId]; step.End = mirroredPoints[i]; } else { step.Start = mirroredPoints[i]; step.End = anchorPoints[matcher.EndId]; }
                                 mirrored.Add(step);
                                 i++;
                             }
@@ -976,14 +976,14 @@ namespace Geometry.Meshing
                         }
                         if (sumU.Length < 1E-10) { sumU = new g4.Vector3d(0d, 0d, 0d); } else { sumU.Normalize(2.220446049250313E-16); }
                         if (sumV.Length < 1E-10) { sumV = new g4.Vector3d(0d, 0d, 0d); } else { sumV.Normalize(2.220446049250313E-16); }
-                        shifted.End = orderedAxes[scope.kn].End + ((endSignU * sumU) + (endSignV * sumV)) * offsets[scope.kn, 1] / (double)endElements.Count;
+                        shifted.End = orderedAxes[scope.Index].End + ((endSignU * sumU) + (endSignV * sumV)) * offsets[scope.Index, 1] / (double)endElements.Count;
                     }
                     else
                     {
-                        shifted.End = orderedAxes[scope.kn].End;
+                        shifted.End = orderedAxes[scope.Index].End;
                     }
                     shiftedAxes.Add(shifted);
-                    scope.kn++;
+                    scope.Index++;
                 }
                 // From here on, orderedAxes holds the shifted struts. The joins in chains were
                 // computed before shifting and are still used for the cursor walk.
@@ -999,10 +999,10 @@ namespace Geometry.Meshing
             List<MeshModel.Segment> directedAxes = new List<MeshModel.Segment>();
             List<double> cosines = new List<double>();
             List<double> inclinations = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < axisCount)
+            scope.Index = 0;
+            while (scope.Index < axisCount)
             {
-                MeshModel.Segment directed = orderedAxes[scope.kn];
+                MeshModel.Segment directed = orderedAxes[scope.Index];
                 g4.Vector3d axisDirection = directed.Direction;
                 axisDirection.Normalize(2.220446049250313E-16);
                 double inclination = 90d - axisDirection.AngleR(up) * (180d / Math.PI);
@@ -1018,7 +1018,7 @@ namespace Geometry.Meshing
                     flipped.Add(false);
                 }
                 directedAxes.Add(directed);
-                scope.kn++;
+                scope.Index++;
             }
 
             // Regrouping walks the chains with a shared cursor. Within each chain, non-flipped
@@ -1027,14 +1027,14 @@ namespace Geometry.Meshing
             cursor = 0;
             List<int> newOrder = new List<int>();
             List<MeshModel.Segment> newAxes = new List<MeshModel.Segment>();
-            scope.kn = 0;
-            while (scope.kn < chains.Count)
+            scope.Index = 0;
+            while (scope.Index < chains.Count)
             {
                 List<MeshModel.Segment> ahead = new List<MeshModel.Segment>();
                 List<MeshModel.Segment> behind = new List<MeshModel.Segment>();
                 List<int> aheadIds = new List<int>();
                 List<int> behindIds = new List<int>();
-                if (chains[scope.kn].Count - 1 == 1)
+                if (chains[scope.Index].Count - 1 == 1)
                 {
                     // A single-strut chain goes ahead or behind depending only on its own flip,
                     // regardless of orderMode.
@@ -1050,7 +1050,7 @@ namespace Geometry.Meshing
                     if (orderMode == 1)
                     {
                         i = 0;
-                        while (i < chains[scope.kn].Count - 1)
+                        while (i < chains[scope.Index].Count - 1)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor]); behindIds.Add(order[cursor]); } else { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                             cursor++;
@@ -1066,7 +1066,7 @@ namespace Geometry.Meshing
                         else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                         cursor++;
                         i = 1;
-                        while (i < chains[scope.kn].Count - 2)
+                        while (i < chains[scope.Index].Count - 2)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor]); behind.Add(directedAxes[cursor - 1]); behindIds.Add(order[cursor]); behindIds.Add(order[cursor - 1]); }
                             else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
@@ -1085,7 +1085,7 @@ namespace Geometry.Meshing
                         else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
                         cursor++;
                         i = 1;
-                        while (i < chains[scope.kn].Count - 2)
+                        while (i < chains[scope.Index].Count - 2)
                         {
                             if (flipped[cursor]) { behind.Add(directedAxes[cursor - 1]); behind.Add(directedAxes[cursor]); behindIds.Add(order[cursor - 1]); behindIds.Add(order[cursor]); }
                             else if (!flipped[cursor] && !flipped[cursor + 1]) { ahead.Add(directedAxes[cursor]); aheadIds.Add(order[cursor]); }
@@ -1103,10 +1103,10 @@ namespace Geometry.Meshing
                         cursor++;
                         // Count() > 2 means at least 2 segments. A chain with exactly 2 segments
                         // skips the inner loop and only evaluates the last strut.
-                        if (chains[scope.kn].Count > 2)
+                        if (chains[scope.Index].Count > 2)
                         {
                             i = 1;
-                            while (i < chains[scope.kn].Count - 2)
+                            while (i < chains[scope.Index].Count - 2)
                             {
                                 if (flipped[cursor])
                                 {
@@ -1150,7 +1150,7 @@ namespace Geometry.Meshing
                     newOrder.AddRange(aheadIds);
                     newOrder.AddRange(behindIds.AsEnumerable<int>().Reverse<int>());
                 }
-                scope.kn++;
+                scope.Index++;
             }
             // For any other orderMode the regrouping result is discarded, and order and directed
             // axes keep their element order.
@@ -1167,10 +1167,10 @@ namespace Geometry.Meshing
             // the chain split.
             List<MeshModel.Polyline> paths = new List<MeshModel.Polyline>();
             List<g4.Point3d> pathPoints = new List<g4.Point3d>();
-            scope.kn = 0;
-            while (scope.kn < directedAxes.Count)
+            scope.Index = 0;
+            while (scope.Index < directedAxes.Count)
             {
-                MeshModel.Segment link = directedAxes[scope.kn];
+                MeshModel.Segment link = directedAxes[scope.Index];
                 if (pathPoints.Count == 0)
                 {
                     pathPoints.Add(link.Start);
@@ -1189,7 +1189,7 @@ namespace Geometry.Meshing
                         pathPoints = new List<g4.Point3d>() { link.Start, link.End };
                     }
                 }
-                scope.kn++;
+                scope.Index++;
             }
             if (pathPoints.Count > 0)
             {
@@ -1199,12 +1199,12 @@ namespace Geometry.Meshing
             topology.Segments = chains;
 
             List<double> extensions = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
                 // The extension is 4 minus the strut's diameter, the same base as the end offsets.
-                if (useDiameterExtension) { extensions.Add(4d - diameters[order[scope.kn]]); } else { extensions.Add(1d); }
-                scope.kn++;
+                if (useDiameterExtension) { extensions.Add(4d - diameters[order[scope.Index]]); } else { extensions.Add(1d); }
+                scope.Index++;
             }
 
             List<MeshModel.Polyline> outlines = new List<MeshModel.Polyline>();
@@ -1223,119 +1223,119 @@ namespace Geometry.Meshing
                 // The first extension is taken once before the loop and reused for every path's
                 // start point.
                 if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
-                scope.kn = 0;
-                while (scope.kn < paths.Count)
+                scope.Index = 0;
+                while (scope.Index < paths.Count)
                 {
                     MeshModel.Polyline outline = new MeshModel.Polyline();
-                    incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
+                    incoming = paths[scope.Index].PointAt(1) - paths[scope.Index].PointAt(0);
                     if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); }
-                    outline.AddPoint(paths[scope.kn].A(0) - (startWeight * extension * incoming));
-                    if (paths[scope.kn].Count > 3)
+                    outline.AddPoint(paths[scope.Index].PointAt(0) - (startWeight * extension * incoming));
+                    if (paths[scope.Index].Count > 3)
                     {
                         i = 0;
-                        while (i < paths[scope.kn].Count - 2)
+                        while (i < paths[scope.Index].Count - 2)
                         {
-                            incoming = paths[scope.kn].A(i + 1) - paths[scope.kn].A(i);
-                            outgoing = paths[scope.kn].A(i + 2) - paths[scope.kn].A(i + 1);
+                            incoming = paths[scope.Index].PointAt(i + 1) - paths[scope.Index].PointAt(i);
+                            outgoing = paths[scope.Index].PointAt(i + 2) - paths[scope.Index].PointAt(i + 1);
                             if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); outgoing.Normalize(2.220446049250313E-16); }
                             bisector = incoming + outgoing;
                             turn = incoming - outgoing;
                             if (normalizeBisectors) { bisector.Normalize(2.220446049250313E-16); turn.Normalize(2.220446049250313E-16); }
                             if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                             cursor++;
-                            outline.AddPoint(paths[scope.kn].A(i + 1) + (bisectorWeight * bisector) + (offsetWeight * extension * turn));
+                            outline.AddPoint(paths[scope.Index].PointAt(i + 1) + (bisectorWeight * bisector) + (offsetWeight * extension * turn));
                             i++;
                         }
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outgoing = paths[scope.kn].A(paths[scope.kn].Count - 1) - paths[scope.kn].A(paths[scope.kn].Count - 2);
+                        outgoing = paths[scope.Index].PointAt(paths[scope.Index].Count - 1) - paths[scope.Index].PointAt(paths[scope.Index].Count - 2);
                         if (normalizeEdges) { outgoing.Normalize(2.220446049250313E-16); }
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * outgoing));
+                        outline.AddPoint(paths[scope.Index].PointAt(paths[scope.Index].Count - 1) + (endWeight * extension * outgoing));
                         outlines.Add(outline);
                     }
-                    else if (paths[scope.kn].Count == 3)
+                    else if (paths[scope.Index].Count == 3)
                     {
-                        incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
-                        outgoing = paths[scope.kn].A(2) - paths[scope.kn].A(1);
+                        incoming = paths[scope.Index].PointAt(1) - paths[scope.Index].PointAt(0);
+                        outgoing = paths[scope.Index].PointAt(2) - paths[scope.Index].PointAt(1);
                         if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); outgoing.Normalize(2.220446049250313E-16); }
                         bisector = incoming + outgoing;
                         turn = incoming - outgoing;
                         if (normalizeBisectors) { bisector.Normalize(2.220446049250313E-16); turn.Normalize(2.220446049250313E-16); }
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outline.AddPoint(paths[scope.kn].A(1) + (bisectorWeight * bisector) + (offsetWeight * extension * turn));
+                        outline.AddPoint(paths[scope.Index].PointAt(1) + (bisectorWeight * bisector) + (offsetWeight * extension * turn));
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * outgoing));
+                        outline.AddPoint(paths[scope.Index].PointAt(paths[scope.Index].Count - 1) + (endWeight * extension * outgoing));
                         outlines.Add(outline);
                     }
-                    else if (paths[scope.kn].Count == 2)
+                    else if (paths[scope.Index].Count == 2)
                     {
-                        incoming = paths[scope.kn].A(1) - paths[scope.kn].A(0);
+                        incoming = paths[scope.Index].PointAt(1) - paths[scope.Index].PointAt(0);
                         if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); }
                         if (useCosineScaling) { extension = extensions[cursor] / cosines[cursor]; } else { extension = extensions[cursor]; }
                         cursor++;
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1) + (endWeight * extension * incoming));
+                        outline.AddPoint(paths[scope.Index].PointAt(paths[scope.Index].Count - 1) + (endWeight * extension * incoming));
                         outlines.Add(outline);
                     }
-                    scope.kn++;
+                    scope.Index++;
                 }
             }
             else if (offsetMode == 4)
             {
-                scope.kn = 0;
-                while (scope.kn < paths.Count)
+                scope.Index = 0;
+                while (scope.Index < paths.Count)
                 {
                     MeshModel.Polyline outline = new MeshModel.Polyline();
-                    outline.AddPoint(paths[scope.kn].A(0));
-                    if (paths[scope.kn].Count > 1)
+                    outline.AddPoint(paths[scope.Index].PointAt(0));
+                    if (paths[scope.Index].Count > 1)
                     {
                         i = 0;
-                        while (i < paths[scope.kn].Count - 2)
+                        while (i < paths[scope.Index].Count - 2)
                         {
-                            incoming = paths[scope.kn].A(i + 1) - paths[scope.kn].A(i);
-                            outgoing = paths[scope.kn].A(i + 2) - paths[scope.kn].A(i + 1);
+                            incoming = paths[scope.Index].PointAt(i + 1) - paths[scope.Index].PointAt(i);
+                            outgoing = paths[scope.Index].PointAt(i + 2) - paths[scope.Index].PointAt(i + 1);
                             if (normalizeEdges) { incoming.Normalize(2.220446049250313E-16); outgoing.Normalize(2.220446049250313E-16); }
                             bisector = incoming + outgoing;
                             if (normalizeBisectors) { bisector.Normalize(2.220446049250313E-16); }
-                            outline.AddPoint(paths[scope.kn].A(i + 1) + (bisectorWeight * bisector));
+                            outline.AddPoint(paths[scope.Index].PointAt(i + 1) + (bisectorWeight * bisector));
                             i++;
                         }
-                        outline.AddPoint(paths[scope.kn].A(paths[scope.kn].Count - 1));
+                        outline.AddPoint(paths[scope.Index].PointAt(paths[scope.Index].Count - 1));
                     }
                     outlines.Add(outline);
-                    scope.kn++;
+                    scope.Index++;
                 }
             }
 
             // These lists are rebuilt from the possibly regrouped order, so they line up with
             // directedAxes and the paths.
             orderedDiameters = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedDiameters.Add(diameters[order[scope.kn]]);
-                scope.kn++;
+                orderedDiameters.Add(diameters[order[scope.Index]]);
+                scope.Index++;
             }
             List<double> orderedDensities = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                orderedDensities.Add(densities[order[scope.kn]]);
-                scope.kn++;
+                orderedDensities.Add(densities[order[scope.Index]]);
+                scope.Index++;
             }
             List<double> orderedWeights = new List<double>();
             if (weights.Count > 0)
             {
-                scope.kn = 0;
-                while (scope.kn < order.Count)
+                scope.Index = 0;
+                while (scope.Index < order.Count)
                 {
-                    int element = order[scope.kn];
+                    int element = order[scope.Index];
                     // Flat cells read weights and values through selectionBuffer, the same way as
                     // their fill factor. Primary cells index them directly.
                     int source = element < primaryCount ? element : selectionBuffer[element - primaryCount];
                     orderedWeights.Add(weights[source]);
-                    scope.kn++;
+                    scope.Index++;
                 }
             }
             List<double> orderedA = new List<double>();
@@ -1346,48 +1346,48 @@ namespace Geometry.Meshing
             // be as long as valuesA.
             if (valuesA.Count > 0)
             {
-                scope.kn = 0;
-                while (scope.kn < order.Count)
+                scope.Index = 0;
+                while (scope.Index < order.Count)
                 {
-                    int element = order[scope.kn];
+                    int element = order[scope.Index];
                     int source = element < primaryCount ? element : selectionBuffer[element - primaryCount];
                     orderedA.Add(valuesA[source]);
                     orderedB.Add(valuesB[source]);
                     orderedC.Add(valuesC[source]);
                     orderedD.Add(valuesD[source]);
-                    scope.kn++;
+                    scope.Index++;
                 }
             }
             List<double> sections = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < order.Count)
+            scope.Index = 0;
+            while (scope.Index < order.Count)
             {
-                double section = Math.PI * Math.Pow(orderedDiameters[scope.kn] / 2d, 2d);
+                double section = Math.PI * Math.Pow(orderedDiameters[scope.Index] / 2d, 2d);
                 sections.Add(section);
-                scope.kn++;
+                scope.Index++;
             }
 
             // kN gets one leading entry per path, repeating its first strut's section, then one
             // entry per segment. A path of n points therefore gives n values, one per point.
             cursor = 0;
-            scope.kN = new List<double>();
-            scope.kn = 0;
-            while (scope.kn < paths.Count)
+            scope.Sections = new List<double>();
+            scope.Index = 0;
+            while (scope.Index < paths.Count)
             {
-                scope.kN.Add(sections[cursor]);
+                scope.Sections.Add(sections[cursor]);
                 i = 0;
-                while (i < paths[scope.kn].Count - 1)
+                while (i < paths[scope.Index].Count - 1)
                 {
-                    scope.kN.Add(sections[cursor]);
+                    scope.Sections.Add(sections[cursor]);
                     cursor++;
                     i++;
                 }
-                scope.kn++;
+                scope.Index++;
             }
-            scope.kn = 0;
-            // scope.A splits kN per outline, advancing its own position. That is why scope.kn is
+            scope.Index = 0;
+            // scope.A splits kN per outline, advancing its own position. That is why scope.Index is
             // reset to 0 just before this call.
-            List<List<double>> sectionGroups = outlines.Select<MeshModel.Polyline, List<double>>(new Func<MeshModel.Polyline, List<double>>(scope.A)).Select<List<double>, List<double>>(new Func<List<double>, List<double>>(scope.A)).ToList<List<double>>();
+            List<List<double>> sectionGroups = outlines.Select<MeshModel.Polyline, List<double>>(new Func<MeshModel.Polyline, List<double>>(scope.SectionsOf)).Select<List<double>, List<double>>(new Func<List<double>, List<double>>(scope.Advance)).ToList<List<double>>();
 
             List<List<double>> densityGroups = new List<List<double>>();
             int densityOffset = 0;

@@ -372,7 +372,7 @@ public static class MeshModel
 		}
 
 		/// <summary>The point at the index, as the indexer gives it.</summary>
-		public Point3d A(int index)
+		public Point3d PointAt(int index)
 		{
 			return points[index];
 		}
@@ -414,13 +414,13 @@ public static class MeshModel
 				// Sums the straight distances between consecutive points, so an empty or
 				// single-point path has length 0. For (0,0,0), (3,4,0), (3,4,12) the length is 5 +
 				// 12 = 17.
-				double num = 0.0;
+				double length = 0.0;
 				for (int i = 1; i < points.Count; i++)
 				{
-					num += points[i - 1].DistanceTo(points[i]);
+					length += points[i - 1].DistanceTo(points[i]);
 				}
 
-				return num;
+				return length;
 			}
 		}
 
@@ -431,10 +431,9 @@ public static class MeshModel
 				if (points.Count > 2)
 				{
 					Point3d first = points[0];
-					List<Point3d> list = points;
 					// Closed means the last point lies within 1e-9 of the first; with two or fewer
 					// points the path is never closed, even if they coincide.
-					return first.DistanceTo(list[list.Count - 1]) < 1E-09;
+					return first.DistanceTo(points[points.Count - 1]) < 1E-09;
 				}
 
 				return false;
