@@ -20,28 +20,28 @@ namespace ag
         private List<Index2i> creases = new List<Index2i>();
         private List<Vector3d> sections = new List<Vector3d>();
 
-        public DMesh3 A() => mesh;
-        public void A(DMesh3 value) => mesh = value;
-        public void A(Quaterniond value) => orientation = value;
+        public DMesh3 GetMesh() => mesh;
+        public void SetMesh(DMesh3 value) => mesh = value;
+        public void SetOrientation(Quaterniond value) => orientation = value;
 
         /// <summary>The main value of each vertex.</summary>
-        public List<double> b() => values;
-        public void A(List<double> value) => values = value;
+        public List<double> GetValues() => values;
+        public void SetValues(List<double> value) => values = value;
 
-        // Channels 1 to 5, as VertexValueSet's A, a, B, b and C.
-        public void F(List<double> value) => channels[0] = value;
-        public void D(List<double> value) => channels[1] = value;
-        public void d(List<double> value) => channels[2] = value;
-        public void E(List<double> value) => channels[3] = value;
-        public void e(List<double> value) => channels[4] = value;
+        // Channels 1 to 5, as VertexValueSet's First to Fifth; ToString names them F, D, d, E and e.
+        public void SetFirst(List<double> value) => channels[0] = value;
+        public void SetSecond(List<double> value) => channels[1] = value;
+        public void SetThird(List<double> value) => channels[2] = value;
+        public void SetFourth(List<double> value) => channels[3] = value;
+        public void SetFifth(List<double> value) => channels[4] = value;
 
         /// <summary>The creases found by the last EdgeCreaseProcessor pass, as vertex id pairs.</summary>
-        public List<Index2i> U() => creases;
-        public void U(List<Index2i> value) => creases = value;
+        public List<Index2i> GetCreases() => creases;
+        public void SetCreases(List<Index2i> value) => creases = value;
 
         /// <summary>The cross-section vectors made by CrossSectionBuilder.</summary>
-        public IEnumerable<Vector3d> J() => sections;
-        public void J(List<Vector3d> value) => sections = value;
+        public IEnumerable<Vector3d> GetSections() => sections;
+        public void SetSections(List<Vector3d> value) => sections = value;
 
         /// <summary>What the geometry holds, one item a line, as a host shows it.</summary>
         public override string ToString()

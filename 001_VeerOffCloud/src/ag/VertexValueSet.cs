@@ -24,13 +24,13 @@ namespace ag
             this.otherSide = otherSide;
         }
 
-        public List<double> A() => channels[0];
-        public List<double> a() => channels[1];
-        public List<double> B() => channels[2];
-        public List<double> b() => channels[3];
-        public List<double> C() => channels[4];
+        public List<double> First() => channels[0];
+        public List<double> Second() => channels[1];
+        public List<double> Third() => channels[2];
+        public List<double> Fourth() => channels[3];
+        public List<double> Fifth() => channels[4];
 
-        public bool c() => findCreases;
-        public bool D() => otherSide;
+        public bool FindCreases() => findCreases;
+        public bool OtherSide() => otherSide;
     }
 }

@@ -5,7 +5,7 @@ namespace App.Cubes
 {
     /// <summary>
     /// Base of the plug-in's components: name, description, icon, id and tab, the exposure set
-    /// through PY, and one cache hook that runs before every solve, so a preview never shows
+    /// through ExposureLevel, and one cache hook that runs before every solve, so a preview never shows
     /// geometry from an earlier solve.
     /// </summary>
     public abstract class ComponentBase : GH_Component
@@ -28,10 +28,10 @@ namespace App.Cubes
 
         public override Guid ComponentGuid => id;
 
-        public override GH_Exposure Exposure => PY;
+        public override GH_Exposure Exposure => ExposureLevel;
 
         /// <summary>The exposure of the component in its tab.</summary>
-        public GH_Exposure PY { get; set; } = GH_Exposure.primary;
+        public GH_Exposure ExposureLevel { get; set; } = GH_Exposure.primary;
 
         protected byte[] Icon { get; }
 
@@ -47,7 +47,7 @@ namespace App.Cubes
     /// <summary>The component icons: blank placeholders (no image data).</summary>
     public static class ComponentIcons
     {
-        public static readonly byte[] Pp = Array.Empty<byte>();
-        public static readonly byte[] Pq = Array.Empty<byte>();
+        public static readonly byte[] ColorComponents = Array.Empty<byte>();
+        public static readonly byte[] CubeFilter = Array.Empty<byte>();
     }
 }

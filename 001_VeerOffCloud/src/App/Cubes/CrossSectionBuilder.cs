@@ -6,16 +6,16 @@ using g4;
 namespace App.Cubes
 {
     /// <summary>
-    /// Cross sections of the mesh, as vectors in J(). Without features there is one section across
+    /// Cross sections of the mesh, as vectors in GetSections(). Without features there is one section across
     /// the whole mesh: the diagonal of its bounding box (max − min). With features there is one
-    /// section along each crease in U(), from its first vertex to its second. With lockAngle, a
+    /// section along each crease in GetCreases(), from its first vertex to its second. With lockAngle, a
     /// section within angleDeg of a direction already kept is left out.
     /// </summary>
     public static class CrossSectionBuilder
     {
-        public static void A(DMeshGeometry geometry, bool hasFeatures, bool lockAngle, double angleDeg)
+        public static void Build(DMeshGeometry geometry, bool hasFeatures, bool lockAngle, double angleDeg)
         {
-            DMesh3 mesh = geometry.A();
+            DMesh3 mesh = geometry.GetMesh();
             var sections = new List<Vector3d>();
             if (!hasFeatures)
             {
@@ -24,14 +24,14 @@ namespace App.Cubes
             }
             else
             {
-                foreach (Index2i crease in geometry.U())
+                foreach (Index2i crease in geometry.GetCreases())
                 {
                     Vector3d section = mesh.GetVertex(crease.b) - mesh.GetVertex(crease.a);
                     if (!lockAngle || sections.TrueForAll(kept => Math.Min(kept.AngleR(section), Math.PI - kept.AngleR(section)) * 180 / Math.PI >= angleDeg))
                         sections.Add(section);
                 }
             }
-            geometry.J(sections);
+            geometry.SetSections(sections);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace App.Cubes
             StringTable.bD(),
             StringTable.bD(),
             StringTable.bd(),
-            ComponentIcons.Pq,
+            ComponentIcons.CubeFilter,
             new Guid(StringTable.bE()),
             StringTable.be(),
             null,
@@ -161,13 +161,13 @@ namespace App.Cubes
             // double.MaxValue so they sort last.
             List<MeshRank<Mesh, int, double>> ranks = meshes
                 .Select((mesh, index) => new MeshRank<Mesh, int, double>(mesh, index, mesh == null || mesh.Vertices.Count == 0 ? double.MaxValue : mesh.Vertices.Average(vertex => (double)vertex.Z)))
-                .OrderBy(rank => rank.B())
+                .OrderBy(rank => rank.Third())
                 .ToList();
 
-            meshes = ranks.Select(rank => rank.A()).ToList();
+            meshes = ranks.Select(rank => rank.First()).ToList();
             // order[i] is the input position of the i-th sorted mesh; failed indices are reported
             // through it so they refer to input positions.
-            int[] order = ranks.Select(rank => rank.a()).ToArray();
+            int[] order = ranks.Select(rank => rank.Second()).ToArray();
 
             List<Mesh> cubes = new();
             List<int> failedIndices = new();

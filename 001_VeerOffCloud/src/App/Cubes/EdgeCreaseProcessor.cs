@@ -7,15 +7,15 @@ namespace App.Cubes
 {
     /// <summary>
     /// Creases are the edges shared by exactly two triangles whose normals turn by at least the
-    /// threshold angle (the dihedral angle, in degrees). A folds outward there (a ridge: the far
-    /// corner of the second triangle lies behind the first triangle's plane); a does the same for the
-    /// other side (a valley). Each pass replaces U() with the creases it found.
+    /// threshold angle (the dihedral angle, in degrees). FindRidges takes those that fold outward (a ridge: the far
+    /// corner of the second triangle lies behind the first triangle's plane); FindValleys does the same
+    /// for the other side (a valley). Each pass replaces GetCreases() with the creases it found.
     /// </summary>
     public static class EdgeCreaseProcessor
     {
-        public static void A(DMeshGeometry geometry, double angleDeg) => geometry.U(Find(geometry.A(), angleDeg, outward: true));
+        public static void FindRidges(DMeshGeometry geometry, double angleDeg) => geometry.SetCreases(Find(geometry.GetMesh(), angleDeg, outward: true));
 
-        public static void a(DMeshGeometry geometry, double angleDeg) => geometry.U(Find(geometry.A(), angleDeg, outward: false));
+        public static void FindValleys(DMeshGeometry geometry, double angleDeg) => geometry.SetCreases(Find(geometry.GetMesh(), angleDeg, outward: false));
 
         private static List<Index2i> Find(DMesh3 mesh, double angleDeg, bool outward)
         {

@@ -14,7 +14,7 @@ namespace App.Cubes
     /// </summary>
     public static class RhinoMeshConverter
     {
-        public static DMesh3 A(Mesh mesh)
+        public static DMesh3 ToDMesh(Mesh mesh)
         {
             bool hasColors = mesh.VertexColors.Count == mesh.Vertices.Count;
             var result = new DMesh3(false, hasColors);
@@ -40,7 +40,7 @@ namespace App.Cubes
         /// A copy with the live vertices renumbered 0..n-1 in id order and the triangles after
         /// them, keeping normals and colours as the raw floats they are.
         /// </summary>
-        public static DMesh3 A(DMesh3 mesh)
+        public static DMesh3 CompactCopy(DMesh3 mesh)
         {
             var copy = new DMesh3(mesh.HasVertexNormals, mesh.HasVertexColors, mesh.HasVertexUVs);
             var newIds = new int[mesh.MaxVertexID];
@@ -60,10 +60,10 @@ namespace App.Cubes
         /// The mesh's own value of each vertex: the grey level, (r + g + b) / 3, of the colour it
         /// arrived with. A mesh without vertex colours gives no values.
         /// </summary>
-        public static void a(DMeshGeometry geometry)
+        public static void SetGreyValues(DMeshGeometry geometry)
         {
-            DMesh3 mesh = geometry.A();
-            geometry.A(mesh.HasVertexColors
+            DMesh3 mesh = geometry.GetMesh();
+            geometry.SetValues(mesh.HasVertexColors
                 ? mesh.VertexIndices().Select(mesh.GetVertexColor).Select(c => (double)(c.x + c.y + c.z) / 3).ToList()
                 : new List<double>());
         }

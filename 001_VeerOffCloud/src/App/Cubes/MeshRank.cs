@@ -1,6 +1,6 @@
 namespace App.Cubes
 {
-    /// <summary>An immutable triple: A() the first item, a() the second, B() the third (the sort key).</summary>
+    /// <summary>An immutable triple: the mesh, its input position and its sort key.</summary>
     public sealed class MeshRank<T1, T2, T3>
     {
         private readonly T1 first;
@@ -14,10 +14,10 @@ namespace App.Cubes
             this.third = third;
         }
 
-        public T1 A() => first;
+        public T1 First() => first;
 
-        public T2 a() => second;
+        public T2 Second() => second;
 
-        public T3 B() => third;
+        public T3 Third() => third;
     }
 }

@@ -23,14 +23,14 @@ public class MeshVertexColorizer : ComponentBase
         Tables.StringTable.Ce(),
         Tables.StringTable.Ce(),
         Tables.StringTable.CF(),
-        ComponentIcons.Pp,
+        ComponentIcons.ColorComponents,
         new System.Guid(Tables.StringTable.Cf()),
         Tables.StringTable.CG(),
         null,
         ComponentBase.ComponentCategory.pn
     )
     {
-        this.PY = Grasshopper.Kernel.GH_Exposure.primary;
+        this.ExposureLevel = Grasshopper.Kernel.GH_Exposure.primary;
     }
 
     protected override void ClearCache()
@@ -134,35 +134,34 @@ public class MeshVertexColorizer : ComponentBase
                 return;
             }
 
-            g4.DMesh3 dMesh = MeshConverter.A(RhinoMeshConverter.A(RhinoMesh));
-            var builder = new ag.DMeshGeometry();
-            builder.A(dMesh);
-            builder.A(g4.Quaterniond.Identity);
-            ag.DMeshGeometry geometry = builder;
-            MeshConverter.a(geometry);
+            g4.DMesh3 dMesh = MeshConverter.CompactCopy(RhinoMeshConverter.ToDMesh(RhinoMesh));
+            ag.DMeshGeometry geometry = new ag.DMeshGeometry();
+            geometry.SetMesh(dMesh);
+            geometry.SetOrientation(g4.Quaterniond.Identity);
+            MeshConverter.SetGreyValues(geometry);
 
-            if (geometry.b().Count == 0)
+            if (geometry.GetValues().Count == 0)
             {
                 this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CH());
                 return;
             }
 
-            geometry.A().EnableVertexColors(g4.Vector3f.Zero);
+            geometry.GetMesh().EnableVertexColors(g4.Vector3f.Zero);
 
             // Initialize per-vertex color values so that all can be assigned the right color after the geometric operations
-            for (int j = 0; j < geometry.A().VertexCount; j++)
+            for (int j = 0; j < geometry.GetMesh().VertexCount; j++)
             {
                 // VertexCount can include removed slots, so indices that are not live vertices are
                 // skipped.
-                if (geometry.A().IsVertex(j))
+                if (geometry.GetMesh().IsVertex(j))
                 {
-                    float value = (float)geometry.b()[j];
+                    float value = (float)geometry.GetValues()[j];
                     g4.Vector3f grayscaleColor = new g4.Vector3f(value, value, value);
-                    geometry.A().SetVertexColor(j, grayscaleColor);
+                    geometry.GetMesh().SetVertexColor(j, grayscaleColor);
                 }
             }
 
-            geometry.A(g4.Quaterniond.Identity);
+            geometry.SetOrientation(g4.Quaterniond.Identity);
 
             // Value sets are matched to meshes as follows: with none, a default set is used. With
             // one, it is shared by all meshes. With one per mesh, set i goes with mesh i. Any
@@ -185,7 +184,7 @@ public class MeshVertexColorizer : ComponentBase
                 this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CA() + valueSets.Count + Tables.StringTable.Ca() + meshesList.Count + Tables.StringTable.Bf());
                 return;
             }
-            System.Collections.Generic.List<double> firstValues = valueSet.A();
+            System.Collections.Generic.List<double> firstValues = valueSet.First();
             bool hasFirstValues = firstValues is not null && firstValues.Count > 0;
             if (hasFirstValues)
             {
@@ -193,71 +192,71 @@ public class MeshVertexColorizer : ComponentBase
                 {
                     // A single value is broadcast to every vertex. For example, [0.5] on a
                     // 1200-vertex mesh becomes 1200 copies of 0.5.
-                    firstValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(firstValues[0], geometry.A().VertexCount));
+                    firstValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(firstValues[0], geometry.GetMesh().VertexCount));
                 }
-                else if (firstValues.Count != geometry.A().VertexCount)
+                else if (firstValues.Count != geometry.GetMesh().VertexCount)
                 {
-                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.BH() + firstValues.Count + Tables.StringTable.Bh() + geometry.A().VertexCount + Tables.StringTable.Bf());
+                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.BH() + firstValues.Count + Tables.StringTable.Bh() + geometry.GetMesh().VertexCount + Tables.StringTable.Bf());
                     return;
                 }
             }
 
-            System.Collections.Generic.List<double> secondValues = valueSet.a();
+            System.Collections.Generic.List<double> secondValues = valueSet.Second();
             bool hasSecondValues = secondValues is not null && secondValues.Count > 0;
             if (hasSecondValues)
             {
                 if (secondValues.Count == 1)
                 {
-                    secondValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(secondValues[0], geometry.A().VertexCount));
+                    secondValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(secondValues[0], geometry.GetMesh().VertexCount));
                 }
-                else if (secondValues.Count != geometry.A().VertexCount)
+                else if (secondValues.Count != geometry.GetMesh().VertexCount)
                 {
-                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CB() + secondValues.Count + Tables.StringTable.Bh() + geometry.A().VertexCount + Tables.StringTable.Bf());
+                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CB() + secondValues.Count + Tables.StringTable.Bh() + geometry.GetMesh().VertexCount + Tables.StringTable.Bf());
                     return;
                 }
             }
 
-            System.Collections.Generic.List<double> thirdValues = valueSet.B();
+            System.Collections.Generic.List<double> thirdValues = valueSet.Third();
             bool hasThirdValues = thirdValues is not null && thirdValues.Count > 0;
             if (hasThirdValues)
             {
                 if (thirdValues.Count == 1)
                 {
-                    thirdValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(thirdValues[0], geometry.A().VertexCount));
+                    thirdValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(thirdValues[0], geometry.GetMesh().VertexCount));
                 }
-                else if (thirdValues.Count != geometry.A().VertexCount)
+                else if (thirdValues.Count != geometry.GetMesh().VertexCount)
                 {
-                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.Cb() + thirdValues.Count + Tables.StringTable.Bh() + geometry.A().VertexCount + Tables.StringTable.Bf());
+                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.Cb() + thirdValues.Count + Tables.StringTable.Bh() + geometry.GetMesh().VertexCount + Tables.StringTable.Bf());
                     return;
                 }
             }
 
-            System.Collections.Generic.List<double> fourthValues = valueSet.b();
+            System.Collections.Generic.List<double> fourthValues = valueSet.Fourth();
             bool hasFourthValues = fourthValues is not null && fourthValues.Count > 0;
             if (hasFourthValues)
             {
                 if (fourthValues.Count == 1)
                 {
-                    fourthValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(fourthValues[0], geometry.A().VertexCount));
+                    fourthValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(fourthValues[0], geometry.GetMesh().VertexCount));
                 }
-                else if (fourthValues.Count != geometry.A().VertexCount)
+                else if (fourthValues.Count != geometry.GetMesh().VertexCount)
                 {
-                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CC() + fourthValues.Count + Tables.StringTable.Bh() + geometry.A().VertexCount + Tables.StringTable.Bf());
+                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.CC() + fourthValues.Count + Tables.StringTable.Bh() + geometry.GetMesh().VertexCount + Tables.StringTable.Bf());
                     return;
                 }
             }
 
-            System.Collections.Generic.List<double> fifthValues = valueSet.C();
+            System.Collections.Generic.List<double> fifthValues = valueSet.Fifth();
             bool hasFifthValues = fifthValues is not null && fifthValues.Count > 0;
             if (hasFifthValues)
             {
                 if (fifthValues.Count == 1)
                 {
-                    fifthValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(fifthValues[0], geometry.A().VertexCount));
+                    fifthValues = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Repeat(fifthValues[0], geometry.GetMesh().VertexCount));
                 }
-                else if (fifthValues.Count != geometry.A().VertexCount)
+                else if (fifthValues.Count != geometry.GetMesh().VertexCount)
                 {
-                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.Cc() + fifthValues.Count + Tables.StringTable.Bh() + geometry.A().VertexCount + Tables.StringTable.Bf());
+                    this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, Tables.StringTable.Cc() + fifthValues.Count + Tables.StringTable.Bh() + geometry.GetMesh().VertexCount + Tables.StringTable.Bf());
                     return;
                 }
             }
@@ -266,85 +265,85 @@ public class MeshVertexColorizer : ComponentBase
             // later list leaves this geometry untouched.
             if (hasFirstValues)
             {
-                geometry.F(firstValues);
+                geometry.SetFirst(firstValues);
             }
 
             if (hasSecondValues)
             {
-                geometry.D(secondValues);
+                geometry.SetSecond(secondValues);
             }
 
             if (hasThirdValues)
             {
-                geometry.d(thirdValues);
+                geometry.SetThird(thirdValues);
             }
 
             if (hasFourthValues)
             {
-                geometry.E(fourthValues);
+                geometry.SetFourth(fourthValues);
             }
 
             if (hasFifthValues)
             {
-                geometry.e(fifthValues);
+                geometry.SetFifth(fifthValues);
             }
             const double angle = 45.0;
-            bool flag = false;
-            var processEdges = valueSet.c();
-            var secondPass = valueSet.D();
+            bool lockAngle = false;
+            var processEdges = valueSet.FindCreases();
+            var secondPass = valueSet.OtherSide();
 
             // The second crease pass runs only when edge processing is on. hasFeatures is
-            // re-evaluated after each pass from whether U() is non-empty.
+            // re-evaluated after each pass from whether GetCreases() is non-empty.
             if (processEdges)
             {
-                EdgeCreaseProcessor.A(geometry, angle);
-                bool hasFeatures = geometry.U().Count > 0;
-                CrossSectionBuilder.A(geometry, hasFeatures, flag, angle);
+                EdgeCreaseProcessor.FindRidges(geometry, angle);
+                bool hasFeatures = geometry.GetCreases().Count > 0;
+                CrossSectionBuilder.Build(geometry, hasFeatures, lockAngle, angle);
 
                 if (secondPass)
                 {
-                    EdgeCreaseProcessor.a(geometry, angle);
-                    hasFeatures = geometry.U().Count > 0;
-                    CrossSectionBuilder.A(geometry, hasFeatures, flag, angle);
+                    EdgeCreaseProcessor.FindValleys(geometry, angle);
+                    hasFeatures = geometry.GetCreases().Count > 0;
+                    CrossSectionBuilder.Build(geometry, hasFeatures, lockAngle, angle);
                 }
             }
             else
             {
                 // With edge processing off, cross-sections are still built, but with no features.
                 const bool hasFeatures = false;
-                CrossSectionBuilder.A(geometry, hasFeatures, flag, angle);
+                CrossSectionBuilder.Build(geometry, hasFeatures, lockAngle, angle);
             }
 
-            // If every vector from J() has squared length below 1e-12 (length under 1e-6), this
+            // If every vector from GetSections() has squared length below 1e-12 (length under 1e-6), this
             // throws instead of adding a runtime message. That aborts the whole solve, and results
             // from earlier meshes are not output.
-            if (System.Linq.Enumerable.All(new System.Collections.Generic.List<g4.Vector3d>(geometry.J()), each => each.LengthSquared < (1e-12)))
+            if (System.Linq.Enumerable.All(new System.Collections.Generic.List<g4.Vector3d>(geometry.GetSections()), each => each.LengthSquared < (1e-12)))
             {
                 throw new System.InvalidOperationException(Tables.StringTable.CD());
             }
 
-            av.ColorMappingResult mapping = av.A(geometry, this.landmarkPalette);
+            ColorComponentHelpers.ColorMappingResult mapping = ColorComponentHelpers.MapColors(geometry, this.landmarkPalette);
             // When no coloured preview mesh is produced, the mesh is still output, only with a
             // warning naming its index i.
-            if (mapping.QB is null)
+            if (mapping.PreviewMesh is null)
             {
                 this.AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Warning, Tables.StringTable.Cd() + i + Tables.StringTable.CE());
                 results.Add(new MeshGoo(geometry));
             }
             else
             {
-                this.previewMeshes.Add(mapping.QB);
+                this.previewMeshes.Add(mapping.PreviewMesh);
 
                 // Store landmark points and colors for preview
-                this.landmarkPoints = mapping.Qb;
+                this.landmarkPoints = mapping.LandmarkPoints;
                 // Only the last mesh whose mapping succeeds keeps its landmarks and polylines,
                 // because each success replaces these lists instead of appending to them. Preview
                 // meshes, by contrast, pile up for every mesh.
-                this.landmarkColors = mapping.QC;
+                this.landmarkColors = mapping.LandmarkColors;
 
                 // Store polyline points and colors for preview
-                this.polylines = mapping.Qc;
-                this.polylineColors = mapping.QD; // Store the colors of the polylines
+                this.polylines = mapping.Polylines;
+                this.polylineColors = mapping.PolylineColors; // Store the colors of the polylines
 
                 results.Add(new MeshGoo(geometry));
             }

@@ -12,11 +12,11 @@ namespace App.Cubes;
 
 public class VertexColorComponent : ComponentBase
 {
-    private List<Mesh> Qo = new List<Mesh>();
+    private List<Mesh> previewMeshes = new List<Mesh>();
     /// <summary>
     /// Colour used per key in the preview mapping; keys 0 to 4.
     /// </summary>
-    private Dictionary<int, Color> QP = new Dictionary<int, Color>
+    private Dictionary<int, Color> landmarkPalette = new Dictionary<int, Color>
     {
           { 0, Color.FromArgb(6, 105, 156) }    // blue
          ,{1, Color.FromArgb(249, 150, 99) }  // orange
@@ -24,16 +24,16 @@ public class VertexColorComponent : ComponentBase
          ,{3, Color.FromArgb(140, 226, 39) }  // green
          ,{4, Color.FromArgb(28, 12, 224) }
     };
-    private List<Point3d> Qp = new List<Point3d>();
-    private List<Color> QQ = new List<Color>();
-    private List<List<Point3d>> Qq = new List<List<Point3d>>();
-    private List<Color> QR = new List<Color>();
+    private List<Point3d> landmarkPoints = new List<Point3d>();
+    private List<Color> landmarkColors = new List<Color>();
+    private List<List<Point3d>> polylines = new List<List<Point3d>>();
+    private List<Color> polylineColors = new List<Color>();
 
 
     public VertexColorComponent()
-      : base( StringTable.bv(), StringTable.bv(), StringTable.bW(), ComponentIcons.Pp, new Guid( StringTable.bw()), StringTable.bX(), null, ComponentCategory.pn)
+      : base( StringTable.bv(), StringTable.bv(), StringTable.bW(), ComponentIcons.ColorComponents, new Guid( StringTable.bw()), StringTable.bX(), null, ComponentCategory.pn)
     {
-        PY = Grasshopper.Kernel.GH_Exposure.primary;
+        ExposureLevel = Grasshopper.Kernel.GH_Exposure.primary;
     }
 
 
@@ -42,72 +42,72 @@ public class VertexColorComponent : ComponentBase
     /// </summary>
     protected override void ClearCache()
     {
-        Qo.Clear();
-        Qp.Clear();
-        QQ.Clear();
-        Qq.Clear();
-        QR.Clear();
+        previewMeshes.Clear();
+        landmarkPoints.Clear();
+        landmarkColors.Clear();
+        polylines.Clear();
+        polylineColors.Clear();
     }
 
-    public override void DrawViewportMeshes(Grasshopper.Kernel.IGH_PreviewArgs f)
+    public override void DrawViewportMeshes(Grasshopper.Kernel.IGH_PreviewArgs args)
     {
 
         if (Hidden || Locked) { return; }
-        if (Qo.Count == 0) { return; }
+        if (previewMeshes.Count == 0) { return; }
 
         // A default material is used; the shaded look comes from the colours carried by each
         // preview mesh.
         using Rhino.Display.DisplayMaterial rPPDisplayMaterial = new Rhino.Display.DisplayMaterial();
-        foreach (Mesh qoElement in Qo)
+        foreach (Mesh previewMesh in previewMeshes)
         {
-            if(qoElement == null) continue;
-            f.Display.DrawMeshShaded(qoElement, rPPDisplayMaterial);
+            if(previewMesh == null) continue;
+            args.Display.DrawMeshShaded(previewMesh, rPPDisplayMaterial);
         }
 
     }
 
-    public override void DrawViewportWires(Grasshopper.Kernel.IGH_PreviewArgs f)
+    public override void DrawViewportWires(Grasshopper.Kernel.IGH_PreviewArgs args)
     {
-        base.DrawViewportWires(f);
-        // QR and QQ are assigned together with Qq and Qp from the same result, so the index pairs
-        // line up.
-        for (int i = 0; i < Qq.Count; i++)
+        base.DrawViewportWires(args);
+        // polylineColors and landmarkColors are assigned together with polylines and landmarkPoints
+        // from the same result, so the index pairs line up.
+        for (int i = 0; i < polylines.Count; i++)
         {
-            f.Display.DrawPolyline(Qq[i], QR[i], 2);
+            args.Display.DrawPolyline(polylines[i], polylineColors[i], 2);
         }
-        for (int j = 0; j < Qp.Count; j++)
+        for (int j = 0; j < landmarkPoints.Count; j++)
         {
-            f.Display.DrawPoint(Qp[j], Rhino.Display.PointStyle.RoundSimple, 6, QQ[j]);
+            args.Display.DrawPoint(landmarkPoints[j], Rhino.Display.PointStyle.RoundSimple, 6, landmarkColors[j]);
         }
     }
 
-    protected override void RegisterInputParams(Grasshopper.Kernel.GH_Component.GH_InputParamManager f)
+    protected override void RegisterInputParams(Grasshopper.Kernel.GH_Component.GH_InputParamManager inputs)
     {
-        f.AddMeshParameter( StringTable.@as(), StringTable.@as(), StringTable.aT(), Grasshopper.Kernel.GH_ParamAccess.list);
-        f.AddNumberParameter(StringTable.at(), StringTable.at(), StringTable.aU(), Grasshopper.Kernel.GH_ParamAccess.tree);
-        int inputIndex = f.AddGenericParameter( StringTable.bx(), StringTable.bx(), StringTable.bY(), Grasshopper.Kernel.GH_ParamAccess.list);
-        f[inputIndex].Optional = true;
+        inputs.AddMeshParameter( StringTable.@as(), StringTable.@as(), StringTable.aT(), Grasshopper.Kernel.GH_ParamAccess.list);
+        inputs.AddNumberParameter(StringTable.at(), StringTable.at(), StringTable.aU(), Grasshopper.Kernel.GH_ParamAccess.tree);
+        int inputIndex = inputs.AddGenericParameter( StringTable.bx(), StringTable.bx(), StringTable.bY(), Grasshopper.Kernel.GH_ParamAccess.list);
+        inputs[inputIndex].Optional = true;
     }
 
-    protected override void RegisterOutputParams(Grasshopper.Kernel.GH_Component.GH_OutputParamManager f)
+    protected override void RegisterOutputParams(Grasshopper.Kernel.GH_Component.GH_OutputParamManager outputs)
     {
-        f.AddGenericParameter( StringTable.b(), StringTable.b(), StringTable.by(), Grasshopper.Kernel.GH_ParamAccess.list);
+        outputs.AddGenericParameter( StringTable.b(), StringTable.b(), StringTable.by(), Grasshopper.Kernel.GH_ParamAccess.list);
     }
 
-    protected override void SolveInstance(Grasshopper.Kernel.IGH_DataAccess f)
+    protected override void SolveInstance(Grasshopper.Kernel.IGH_DataAccess access)
     {
        //inputs
         List<Mesh> rPPInMeshes = new List<Mesh>();
-        if (!f.GetDataList( StringTable.@as(), rPPInMeshes) || rPPInMeshes.Count == 0)
+        if (!access.GetDataList( StringTable.@as(), rPPInMeshes) || rPPInMeshes.Count == 0)
         {
             AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, StringTable.BD());
             return;
         }
         Grasshopper.Kernel.Data.GH_Structure<Grasshopper.Kernel.Types.GH_Number> rPPInValueTree;
-        f.GetDataTree( StringTable.at(), out rPPInValueTree);
+        access.GetDataTree( StringTable.at(), out rPPInValueTree);
 
         List <VertexValueSet> rPPInPaiToMeshData = new List<VertexValueSet>();
-        f.GetDataList( StringTable.bx(), rPPInPaiToMeshData);
+        access.GetDataList( StringTable.bx(), rPPInPaiToMeshData);
 
         List<MeshGoo> rPPOutGoods = new List<MeshGoo>();
 
@@ -144,15 +144,15 @@ public class VertexColorComponent : ComponentBase
                 AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error, StringTable.bz());
                 return;
             }
-            DMesh3 rPPMesh = RhinoMeshConverter.A(mesh);
+            DMesh3 rPPMesh = RhinoMeshConverter.ToDMesh(mesh);
 
             DMeshGeometry rPPMeshData = new DMeshGeometry();
-            rPPMeshData.A(rPPMesh);
+            rPPMeshData.SetMesh(rPPMesh);
 
             bool rPPisValueTreeEmpty;
             // Values for mesh i come from tree branch {i}; a single value is broadcast to every
             // vertex, any other count must equal the cleaned vertex count.
-            List<double> rPPValueList = av.A(rPPInValueTree, rPPPath, StringTable.at(), out rPPisValueTreeEmpty);
+            List<double> rPPValueList = ColorComponentHelpers.BranchValues(rPPInValueTree, rPPPath, StringTable.at(), out rPPisValueTreeEmpty);
             if (rPPValueList.Count == 1)
             {
                 rPPValueList = Enumerable.Repeat(rPPValueList[0], rPPMesh.VertexCount).ToList();
@@ -184,13 +184,12 @@ public class VertexColorComponent : ComponentBase
                 return;
             }
 
-            List<double> _rPPTempList;
-            List<double> rPPInRList = _rPPTempList = rPPPaiToMeshDataContainer.A();
+            List<double> rPPInRList = rPPPaiToMeshDataContainer.First();
             List<double> rPPRlist = new List<double>();
             // A channel counts as present only when its list is non-null and non-empty; as with
             // the main values, one entry is repeated over all vertices, e.g. [0.5] on a 200-vertex
             // mesh becomes 200 copies of 0.5.
-            bool rPPIsRInLisNotEmpty = _rPPTempList != null && _rPPTempList.Count > 0;
+            bool rPPIsRInLisNotEmpty = rPPInRList != null && rPPInRList.Count > 0;
             if (rPPIsRInLisNotEmpty)
             {
                 if (rPPInRList.Count == 1)
@@ -205,9 +204,8 @@ public class VertexColorComponent : ComponentBase
             }
 
 
-            List<double> _rPPTempList2;
-            List<double> rPPInGList = _rPPTempList2 = rPPPaiToMeshDataContainer.a();
-            bool rPPIsGInLisNotEmpty = _rPPTempList2 != null && _rPPTempList2.Count > 0;
+            List<double> rPPInGList = rPPPaiToMeshDataContainer.Second();
+            bool rPPIsGInLisNotEmpty = rPPInGList != null && rPPInGList.Count > 0;
             List<double> rPPGlist = new List<double>();
             if (rPPIsGInLisNotEmpty)
             {
@@ -221,9 +219,8 @@ public class VertexColorComponent : ComponentBase
                     return;
                 }
             }
-            List<double> _rPPTempList3;
-            List<double> rPPInAList = _rPPTempList3 = rPPPaiToMeshDataContainer.B();
-            bool rPPIsAInLisNotEmpty = _rPPTempList3 != null && _rPPTempList3.Count > 0;
+            List<double> rPPInAList = rPPPaiToMeshDataContainer.Third();
+            bool rPPIsAInLisNotEmpty = rPPInAList != null && rPPInAList.Count > 0;
             List<double> rPPAlist = new List<double>();
             if (rPPIsAInLisNotEmpty)
             {
@@ -237,9 +234,8 @@ public class VertexColorComponent : ComponentBase
                     return;
                 }
             }
-            List<double> _rPPTempList4;
-            List<double> rPPInMList = _rPPTempList4 = rPPPaiToMeshDataContainer.b();
-            bool rPPIsMInLisNotEmpty = _rPPTempList4 != null && _rPPTempList4.Count > 0;
+            List<double> rPPInMList = rPPPaiToMeshDataContainer.Fourth();
+            bool rPPIsMInLisNotEmpty = rPPInMList != null && rPPInMList.Count > 0;
             List<double> rPPMlist = new List<double>();
             if (rPPIsMInLisNotEmpty)
             {
@@ -253,9 +249,8 @@ public class VertexColorComponent : ComponentBase
                     return;
                 }
             }
-            List<double> _rPPTempList5;
-            List<double> rPPInYList = _rPPTempList5 = rPPPaiToMeshDataContainer.C();
-            bool rPPIsYInLisNotEmpty = _rPPTempList5 != null && _rPPTempList5.Count > 0;
+            List<double> rPPInYList = rPPPaiToMeshDataContainer.Fifth();
+            bool rPPIsYInLisNotEmpty = rPPInYList != null && rPPInYList.Count > 0;
             List<double> rPPYlist = new List<double>();
             if (rPPIsYInLisNotEmpty)
             {
@@ -298,8 +293,8 @@ public class VertexColorComponent : ComponentBase
 
             // The values are read back from a converted copy rather than from the input lists, so
             // the stored channels follow the vertex order of the mesh that is kept.
-            DMesh3 rPPMeshCloneFirst = MeshConverter.A(rPPMesh);
-            rPPMeshData.A(rPPMeshCloneFirst);
+            DMesh3 rPPMeshCloneFirst = MeshConverter.CompactCopy(rPPMesh);
+            rPPMeshData.SetMesh(rPPMeshCloneFirst);
 
 
             // Every list filled here holds one entry per vertex of the copy; the channel lists
@@ -314,10 +309,10 @@ public class VertexColorComponent : ComponentBase
                 rPPRlist.Add(color.y); 
                 rPPGlist.Add(color.z);
             }
-            rPPMeshData.A(rPPValueOutList);
+            rPPMeshData.SetValues(rPPValueOutList);
             if (rPPIsRInLisNotEmpty)
             {
-                rPPMeshData.F(rPPRlist);
+                rPPMeshData.SetFirst(rPPRlist);
             }
 
 
@@ -349,7 +344,7 @@ public class VertexColorComponent : ComponentBase
             }
 
 
-            DMesh3 rPPMeshCloneSecond = MeshConverter.A(rPPMesh);
+            DMesh3 rPPMeshCloneSecond = MeshConverter.CompactCopy(rPPMesh);
             foreach (int vii in rPPMeshCloneSecond.VertexIndices())
             {
                 g4.Vector3f mColor = rPPMeshCloneSecond.GetVertexColor(vii);
@@ -360,81 +355,81 @@ public class VertexColorComponent : ComponentBase
 
             if (rPPIsGInLisNotEmpty)
             {
-                rPPMeshData.D(rPPGlist);
+                rPPMeshData.SetSecond(rPPGlist);
             }
             if (rPPIsAInLisNotEmpty)
             {
-                rPPMeshData.d(rPPAlist);
+                rPPMeshData.SetThird(rPPAlist);
             }
             if (rPPIsMInLisNotEmpty)
             {
-                rPPMeshData.E(rPPMlist);
+                rPPMeshData.SetFourth(rPPMlist);
             }
             if (rPPIsYInLisNotEmpty)
             {
-                rPPMeshData.e(rPPYlist);
+                rPPMeshData.SetFifth(rPPYlist);
             }
-            rPPMeshData.A(Quaterniond.Identity);
+            rPPMeshData.SetOrientation(Quaterniond.Identity);
 
             // Fixed crease threshold of 45 degrees between adjacent faces, used both for finding
             // creases and for building cross sections.
             double rPPdihedralAngleThresholdInDegree = 45;
             bool rPPisLockAngleFromThreshold = false; 
 
-            bool rPPShouldCalculateAngle = rPPPaiToMeshDataContainer.c(); 
-            bool rPPIslockBothSideAngleFromThreshold = rPPPaiToMeshDataContainer.D();
+            bool rPPShouldCalculateAngle = rPPPaiToMeshDataContainer.FindCreases(); 
+            bool rPPIslockBothSideAngleFromThreshold = rPPPaiToMeshDataContainer.OtherSide();
             // When angle calculation is on, creases are found first and the cross sections are
             // built knowing whether any were found; the optional second pass does the same for the
             // other side.
             if (rPPShouldCalculateAngle)
             {
-                EdgeCreaseProcessor.A(rPPMeshData, rPPdihedralAngleThresholdInDegree);
-                bool rPPIsSideAchecked = rPPMeshData.U().Count > 0;
-                CrossSectionBuilder.A(rPPMeshData, rPPIsSideAchecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
+                EdgeCreaseProcessor.FindRidges(rPPMeshData, rPPdihedralAngleThresholdInDegree);
+                bool rPPIsSideAchecked = rPPMeshData.GetCreases().Count > 0;
+                CrossSectionBuilder.Build(rPPMeshData, rPPIsSideAchecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
                 if (rPPIslockBothSideAngleFromThreshold)
                 {
-                    EdgeCreaseProcessor.a(rPPMeshData, rPPdihedralAngleThresholdInDegree);
-                    rPPIsSideAchecked = rPPMeshData.U().Count > 0;
-                    CrossSectionBuilder.A(rPPMeshData, rPPIsSideAchecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
+                    EdgeCreaseProcessor.FindValleys(rPPMeshData, rPPdihedralAngleThresholdInDegree);
+                    rPPIsSideAchecked = rPPMeshData.GetCreases().Count > 0;
+                    CrossSectionBuilder.Build(rPPMeshData, rPPIsSideAchecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
                 }
 
             }
             else
             {
                 bool rPPIsSideAChecked = false;
-                CrossSectionBuilder.A(rPPMeshData, rPPIsSideAChecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
+                CrossSectionBuilder.Build(rPPMeshData, rPPIsSideAChecked, rPPisLockAngleFromThreshold, rPPdihedralAngleThresholdInDegree);
             }
             
 
-            // If every vector from J is near zero (squared length under 1e-12) the data cannot be
-            // used, and the solve ends with an exception rather than a runtime message.
-            if (rPPMeshData.J().All(v => v.LengthSquared < 1E-12))
+            // If every vector from GetSections() is near zero (squared length under 1e-12) the data
+            // cannot be used, and the solve ends with an exception rather than a runtime message.
+            if (rPPMeshData.GetSections().All(v => v.LengthSquared < 1E-12))
             {
                 throw new InvalidOperationException( StringTable.CD());
             }
 
 
 
-            av.ColorMappingResult rPPKeyLineShadedPreeviewResult = av.A(rPPMeshData, QP);
+            ColorComponentHelpers.ColorMappingResult rPPKeyLineShadedPreeviewResult = ColorComponentHelpers.MapColors(rPPMeshData, landmarkPalette);
             // If no preview mesh can be built, the prepared data is still output, so the output
             // list keeps one entry per processed mesh.
-            if (rPPKeyLineShadedPreeviewResult.QB == null)
+            if (rPPKeyLineShadedPreeviewResult.PreviewMesh == null)
             {
                 AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Warning, StringTable.Cd() + i + StringTable.CE());
                 rPPOutGoods.Add(new MeshGoo(rPPMeshData));
                 continue;
             }
-            Qo.Add(rPPKeyLineShadedPreeviewResult.QB);
+            previewMeshes.Add(rPPKeyLineShadedPreeviewResult.PreviewMesh);
             // The key points, lines and their colours are replaced, not appended, so only the last
             // mesh's key geometry is drawn while every mesh's shaded preview is kept.
-            Qp = rPPKeyLineShadedPreeviewResult.Qb;
-            QQ = rPPKeyLineShadedPreeviewResult.QC;
-            Qq = rPPKeyLineShadedPreeviewResult.Qc;
-            QR = rPPKeyLineShadedPreeviewResult.QD;
+            landmarkPoints = rPPKeyLineShadedPreeviewResult.LandmarkPoints;
+            landmarkColors = rPPKeyLineShadedPreeviewResult.LandmarkColors;
+            polylines = rPPKeyLineShadedPreeviewResult.Polylines;
+            polylineColors = rPPKeyLineShadedPreeviewResult.PolylineColors;
             rPPOutGoods.Add(new MeshGoo(rPPMeshData));
         }
 
         
-        f.SetDataList( StringTable.b(), rPPOutGoods);
+        access.SetDataList( StringTable.b(), rPPOutGoods);
     }
 }

@@ -11,13 +11,13 @@ using Mesh = Rhino.Geometry.Mesh;
 namespace App.Cubes
 {
     /// <summary>Reading a component's number tree, and the colour mapping of its preview.</summary>
-    public static class av
+    public static class ColorComponentHelpers
     {
         /// <summary>
         /// The numbers in branch path of the tree; an empty list (isEmpty true) when that branch is
         /// missing or holds nothing. name is the input the tree came from.
         /// </summary>
-        public static List<double> A(GH_Structure<GH_Number> tree, GH_Path path, string name, out bool isEmpty)
+        public static List<double> BranchValues(GH_Structure<GH_Number> tree, GH_Path path, string name, out bool isEmpty)
         {
             List<double> values = tree.PathExists(path) ? tree[path].Select(number => number.Value).ToList() : new List<double>();
             isEmpty = values.Count == 0;
@@ -27,46 +27,46 @@ namespace App.Cubes
         public class ColorMappingResult
         {
             /// <summary>The shaded preview mesh, carrying vertex colours; null when there is none.</summary>
-            public Mesh QB;
-            public List<Rhino.Geometry.Point3d> Qb = new List<Rhino.Geometry.Point3d>();
-            public List<Color> QC = new List<Color>();
-            public List<List<Rhino.Geometry.Point3d>> Qc = new List<List<Rhino.Geometry.Point3d>>();
-            public List<Color> QD = new List<Color>();
+            public Mesh PreviewMesh;
+            public List<Rhino.Geometry.Point3d> LandmarkPoints = new List<Rhino.Geometry.Point3d>();
+            public List<Color> LandmarkColors = new List<Color>();
+            public List<List<Rhino.Geometry.Point3d>> Polylines = new List<List<Rhino.Geometry.Point3d>>();
+            public List<Color> PolylineColors = new List<Color>();
         }
 
         /// <summary>
         /// Every triangle takes the palette colour of its label from
         /// MeshLabelingHelpers.PolylineOps.ClassifyTriangleIds (keys 0–4), on a preview mesh whose
         /// triangles have corners of their own, so each is one flat colour (null for a mesh without
-        /// triangles). The creases in U() are chained into polylines
+        /// triangles). The creases in GetCreases() are chained into polylines
         /// (MeshLabelingHelpers.PolylineOps.ChainLabeledLines), each coloured by the label of the
         /// triangle its first crease borders; the two ends of each polyline are its key points, in its
         /// colour.
         /// </summary>
-        public static ColorMappingResult A(DMeshGeometry geometry, Dictionary<int, Color> palette)
+        public static ColorMappingResult MapColors(DMeshGeometry geometry, Dictionary<int, Color> palette)
         {
-            DMesh3 mesh = geometry.A();
+            DMesh3 mesh = geometry.GetMesh();
             var result = new ColorMappingResult();
             if (mesh.TriangleCount == 0)
                 return result;
             List<int> labels = MeshLabelingHelpers.PolylineOps.ClassifyTriangleIds(mesh, false);
 
-            result.QB = new Mesh();
+            result.PreviewMesh = new Mesh();
             foreach (int t in mesh.TriangleIndices())
             {
                 Index3i tri = mesh.GetTriangle(t);
-                int first = result.QB.Vertices.Count;
+                int first = result.PreviewMesh.Vertices.Count;
                 foreach (int v in new[] { tri.a, tri.b, tri.c })
                 {
-                    result.QB.Vertices.Add(ToRhino(mesh.GetVertex(v)));
-                    result.QB.VertexColors.Add(palette[labels[t]]);
+                    result.PreviewMesh.Vertices.Add(ToRhino(mesh.GetVertex(v)));
+                    result.PreviewMesh.VertexColors.Add(palette[labels[t]]);
                 }
-                result.QB.Faces.AddFace(first, first + 1, first + 2);
+                result.PreviewMesh.Faces.AddFace(first, first + 1, first + 2);
             }
 
             var lines = new List<Line3d>();
             var lineLabels = new List<int>();
-            foreach (Index2i crease in geometry.U())
+            foreach (Index2i crease in geometry.GetCreases())
             {
                 Vector3d start = mesh.GetVertex(crease.a);
                 lines.Add(new Line3d(start, mesh.GetVertex(crease.b) - start));
@@ -76,12 +76,12 @@ namespace App.Cubes
             for (int i = 0; i < polylines.Count; i++)
             {
                 Color color = palette[polylineLabels[i][0]];
-                result.Qc.Add(polylines[i].Vertices.Select(ToRhino).ToList());
-                result.QD.Add(color);
-                result.Qb.Add(ToRhino(polylines[i].Start));
-                result.Qb.Add(ToRhino(polylines[i].End));
-                result.QC.Add(color);
-                result.QC.Add(color);
+                result.Polylines.Add(polylines[i].Vertices.Select(ToRhino).ToList());
+                result.PolylineColors.Add(color);
+                result.LandmarkPoints.Add(ToRhino(polylines[i].Start));
+                result.LandmarkPoints.Add(ToRhino(polylines[i].End));
+                result.LandmarkColors.Add(color);
+                result.LandmarkColors.Add(color);
             }
             return result;
         }
