@@ -364,10 +364,10 @@ namespace Geometry.Meshing
                     else if (orderedRotations[scope.Index] == 7) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
                     matcher.StartId = orderedAxisIds[scope.Index][0];
                     matcher.EndId = orderedAxisIds[scope.Index][1];
-                    List<App.Offsetting.SlotMatch<int, int>> startMatches = orderedAxisIds.Select<List<int>, App.Offsetting.SlotMatch<int, int>>(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchStart)).Where(DelegateCache.StartMatched ??= DelegateCache.Instance.Matched).ToList();
+                    List<App.Offsetting.SlotMatch<int, int>> startMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchStart)).Where(DelegateCache.StartMatched ??= DelegateCache.Instance.Matched).ToList();
                     List<int> startNeighbours = startMatches.Select(DelegateCache.StartStrut ??= DelegateCache.Instance.StrutIndex).ToList();
                     List<int> startCorners = startMatches.Select(DelegateCache.StartSlot ??= DelegateCache.Instance.MatchSlot).ToList();
-                    List<App.Offsetting.SlotMatch<int, int>> endMatches = orderedAxisIds.Select<List<int>, App.Offsetting.SlotMatch<int, int>>(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchEnd)).Where(DelegateCache.EndMatched ??= DelegateCache.Instance.Matched).ToList();
+                    List<App.Offsetting.SlotMatch<int, int>> endMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchEnd)).Where(DelegateCache.EndMatched ??= DelegateCache.Instance.Matched).ToList();
                     List<int> endNeighbours = endMatches.Select(DelegateCache.EndStrut ??= DelegateCache.Instance.StrutIndex).ToList();
                     List<int> endCorners = endMatches.Select(DelegateCache.EndSlot ??= DelegateCache.Instance.MatchSlot).ToList();
                     List<int> startElements = new List<int>();
@@ -1387,7 +1387,7 @@ namespace Geometry.Meshing
             scope.Index = 0;
             // scope.A splits kN per outline, advancing its own position. That is why scope.Index is
             // reset to 0 just before this call.
-            List<List<double>> sectionGroups = outlines.Select<MeshModel.Polyline, List<double>>(new Func<MeshModel.Polyline, List<double>>(scope.SectionsOf)).Select<List<double>, List<double>>(new Func<List<double>, List<double>>(scope.Advance)).ToList<List<double>>();
+            List<List<double>> sectionGroups = outlines.Select(new Func<MeshModel.Polyline, List<double>>(scope.SectionsOf)).Select(new Func<List<double>, List<double>>(scope.Advance)).ToList();
 
             List<List<double>> densityGroups = new List<List<double>>();
             int densityOffset = 0;
