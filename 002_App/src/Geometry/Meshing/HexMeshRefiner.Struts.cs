@@ -710,7 +710,7 @@ namespace Geometry.Meshing
                         // The shift is the offset divided by the neighbour count. With 8
                         // neighbours and an offset of 2.75 the end moves 0.34 along the combined
                         // U/V direction.
-                        shifted.Start = orderedAxes[scope.Index].Start + ((startSignU * sumU) + (startSignV * sumV)) * offsets[scope.Index, 0] / (double)startElements.Count;
+                        shifted.Start = orderedAxes[scope.Index].Start + ((startSignU * sumU) + (startSignV * sumV)) * offsets[scope.Index, 0] / startElements.Count;
                     }
                     else
                     {
@@ -976,7 +976,7 @@ namespace Geometry.Meshing
                         }
                         if (sumU.Length < 1E-10) { sumU = new g4.Vector3d(0d, 0d, 0d); } else { sumU.Normalize(2.220446049250313E-16); }
                         if (sumV.Length < 1E-10) { sumV = new g4.Vector3d(0d, 0d, 0d); } else { sumV.Normalize(2.220446049250313E-16); }
-                        shifted.End = orderedAxes[scope.Index].End + ((endSignU * sumU) + (endSignV * sumV)) * offsets[scope.Index, 1] / (double)endElements.Count;
+                        shifted.End = orderedAxes[scope.Index].End + ((endSignU * sumU) + (endSignV * sumV)) * offsets[scope.Index, 1] / endElements.Count;
                     }
                     else
                     {
