@@ -113,9 +113,9 @@ namespace Geometry.Meshing {
 		/// <summary>The stateless lambdas of both stages, on one shared instance, and their cached delegates.</summary>
 		private sealed class DelegateCache {
 			public static readonly DelegateCache Instance = new DelegateCache();
-			public static Func<SlotMatch<int, int>, bool> StartMatched, EndMatched;
-			public static Func<SlotMatch<int, int>, int> StartStrut, StartSlot, EndStrut, EndSlot;
-			public static Func<int, int> StartCornerSlot, EndCornerSlot;
+			public static Func<SlotMatch<int, int>, bool> MatchedDelegate;
+			public static Func<SlotMatch<int, int>, int> StrutIndexDelegate, MatchSlotDelegate;
+			public static Func<int, int> SameSlotDelegate;
 
 			public List<int> NewList(int element) => new List<int>();
 

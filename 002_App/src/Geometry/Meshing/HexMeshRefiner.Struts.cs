@@ -364,12 +364,12 @@ namespace Geometry.Meshing
                     else if (orderedRotations[scope.Index] == 7) { startSignU = -1d; endSignU = 1d; startSignV = -1d; endSignV = 1d; }
                     matcher.StartId = orderedAxisIds[scope.Index][0];
                     matcher.EndId = orderedAxisIds[scope.Index][1];
-                    List<App.Offsetting.SlotMatch<int, int>> startMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchStart)).Where(DelegateCache.StartMatched ??= DelegateCache.Instance.Matched).ToList();
-                    List<int> startNeighbours = startMatches.Select(DelegateCache.StartStrut ??= DelegateCache.Instance.StrutIndex).ToList();
-                    List<int> startCorners = startMatches.Select(DelegateCache.StartSlot ??= DelegateCache.Instance.MatchSlot).ToList();
-                    List<App.Offsetting.SlotMatch<int, int>> endMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchEnd)).Where(DelegateCache.EndMatched ??= DelegateCache.Instance.Matched).ToList();
-                    List<int> endNeighbours = endMatches.Select(DelegateCache.EndStrut ??= DelegateCache.Instance.StrutIndex).ToList();
-                    List<int> endCorners = endMatches.Select(DelegateCache.EndSlot ??= DelegateCache.Instance.MatchSlot).ToList();
+                    List<App.Offsetting.SlotMatch<int, int>> startMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchStart)).Where(DelegateCache.MatchedDelegate ??= DelegateCache.Instance.Matched).ToList();
+                    List<int> startNeighbours = startMatches.Select(DelegateCache.StrutIndexDelegate ??= DelegateCache.Instance.StrutIndex).ToList();
+                    List<int> startCorners = startMatches.Select(DelegateCache.MatchSlotDelegate ??= DelegateCache.Instance.MatchSlot).ToList();
+                    List<App.Offsetting.SlotMatch<int, int>> endMatches = orderedAxisIds.Select(new Func<List<int>, int, App.Offsetting.SlotMatch<int, int>>(matcher.MatchEnd)).Where(DelegateCache.MatchedDelegate ??= DelegateCache.Instance.Matched).ToList();
+                    List<int> endNeighbours = endMatches.Select(DelegateCache.StrutIndexDelegate ??= DelegateCache.Instance.StrutIndex).ToList();
+                    List<int> endCorners = endMatches.Select(DelegateCache.MatchSlotDelegate ??= DelegateCache.Instance.MatchSlot).ToList();
                     List<int> startElements = new List<int>();
                     List<int> startPrimary = new List<int>();
                     List<int> startSecondary = new List<int>();
@@ -450,7 +450,7 @@ namespace Geometry.Meshing
                         if (startPrimary.Count != 0)
                         {
                             i = startPrimary[0];
-                            List<int> cornerSlots = startCorners.Select(DelegateCache.StartCornerSlot ??= DelegateCache.Instance.SameSlot).ToList();
+                            List<int> cornerSlots = startCorners.Select(DelegateCache.SameSlotDelegate ??= DelegateCache.Instance.SameSlot).ToList();
                             // cornerSlots values are used as indices into {4, 2}, so they must be
                             // 0 or 1.
                             List<int> cornerOffsets = new List<int>() { 4, 2 };
@@ -744,7 +744,7 @@ namespace Geometry.Meshing
                         if (endPrimary.Count != 0)
                         {
                             i = endPrimary[0];
-                            List<int> cornerSlots = endCorners.Select(DelegateCache.EndCornerSlot ??= DelegateCache.Instance.SameSlot).ToList();
+                            List<int> cornerSlots = endCorners.Select(DelegateCache.SameSlotDelegate ??= DelegateCache.Instance.SameSlot).ToList();
                             List<int> cornerOffsets = new List<int>() { 4, 2 };
                             List<MeshModel.Segment> forward = new List<MeshModel.Segment>();
                             List<MeshModel.Segment> mirrored = new List<MeshModel.Segment>();
